@@ -1,0 +1,29 @@
+namespace ClassLib.Core
+{
+    public struct STimedOrder
+    {
+        public string Pair;
+        public bool IsEnabled;
+        public bool IsBuy;
+        public double Volume;
+        public bool InLots;
+
+        public STimedOrder(string pair)
+        {
+            Pair = pair;
+            IsEnabled = false;
+            IsBuy = true;
+            Volume = 0.0;
+            InLots = true;
+        }
+
+        public STimedOrder(string pair, bool isEnabled, bool isBuy, double volume, bool inLots)
+        {
+            Pair = pair;
+            IsEnabled = isEnabled;
+            IsBuy = isBuy;
+            Volume = volume;
+            InLots = inLots;
+        }
+    }
+}
