@@ -69,4 +69,10 @@ namespace ClassLib.Core
         Profit = 3
     };
 
+    public enum OrderType
+    {
+        OP_BUY = 0,
+        OP_SELL = 1
+    };
+
 }

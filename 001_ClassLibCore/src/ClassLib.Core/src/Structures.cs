@@ -27,3 +27,18 @@ namespace ClassLib.Core
         }
     }
 }
+
+namespace ClassLib.Core
+{
+    // new order dialog defaults
+    public struct SDefalutOrderParams
+    {
+        public double Lots;
+        public double VolumeInPipValue;
+        public EOrderParamType SLTPType;
+        public double MarketTP;
+        public double MarketSL;
+        public bool DisableConfirmation;
+        public bool DisableSuccessMessage;
+    }
+}
