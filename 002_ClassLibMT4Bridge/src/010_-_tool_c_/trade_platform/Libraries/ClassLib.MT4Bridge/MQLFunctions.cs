@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 using System.Globalization;
-using NDde.Server;
 using NDde.Client;
 using System.Security.Principal;
 using System.Threading;
@@ -11,7 +10,7 @@ namespace ClassLib.MT4Bridge
     /// <summary>
     /// Реализованый на C# аналог MT4-функций
     /// </summary>
-    public class MQLFunctions
+    public partial class MQLFunctions
     {
         /// <summary>
         /// Нулевое значение времени, соответствующее mql4
@@ -1797,7 +1796,8 @@ namespace ClassLib.MT4Bridge
         public static bool SendNotification(string text)
         {
             String s = ((int)Commands.SendNotification).ToString();
-            return true;
+            s += Serialize(text);
+            return DeSerializeBool(thePipe.Exchange(s));
         }
 
 

@@ -277,4 +277,72 @@ namespace ClassLib.MT4Bridge
         SYMBOL_TRADE_EXECUTION_MARKET,
         SYMBOL_TRADE_EXECUTION_EXCHANGE,
     }
+
+    public enum ENUM_SYMBOL_INFO_INTEGER
+    {
+        SYMBOL_SELECT = 0, // Символ выбран в Market Watch
+        SYMBOL_TIME = 15, // Время последней котировки
+        SYMBOL_DIGITS = 17, // Количество знаков после запятой
+        SYMBOL_SPREAD = 18, // Размер спреда в пунктах
+        SYMBOL_TRADE_STOPS_LEVEL = 31, // Минимальный отступ стоп-ордеров в пунктах
+        SYMBOL_TRADE_FREEZE_LEVEL = 32, // Дистанция заморозки торговых операций в пунктах
+        SYMBOL_SPREAD_FLOAT = 41, // Признак плавающего спреда
+    }
+
+    public enum ENUM_ACCOUNT_INFO_DOUBLE
+    {
+        ACCOUNT_BALANCE = 37, // Баланс счета
+        ACCOUNT_CREDIT = 38, // Размер предоставленного кредита
+        ACCOUNT_PROFIT = 39, // Размер текущей прибыли на счете
+        ACCOUNT_EQUITY = 40, // Значение собственных средств на счете
+        ACCOUNT_MARGIN = 41, // Размер зарезервированных залоговых средств
+        ACCOUNT_MARGIN_FREE = 42, // Размер свободных средств
+        ACCOUNT_MARGIN_LEVEL = 43, // Уровень залоговых средств в процентах
+        ACCOUNT_MARGIN_SO_CALL = 44, // Уровень Margin Call
+        ACCOUNT_MARGIN_SO_SO = 45, // Уровень Stop Out
+    }
+
+    public enum ENUM_TERMINAL_INFO_INTEGER
+    {
+        TERMINAL_BUILD = 5, // Номер билда терминала
+        TERMINAL_CONNECTED = 6, // Наличие подключения к торговому серверу
+        TERMINAL_DLLS_ALLOWED = 7, // Разрешение на использование DLL
+        TERMINAL_TRADE_ALLOWED = 8, // Разрешение на торговлю
+        TERMINAL_EMAIL_ENABLED = 9, // Разрешение на отправку писем
+        TERMINAL_FTP_ENABLED = 10, // Разрешение на отправку отчетов по FTP
+        TERMINAL_MAXBARS = 11, // Максимальное количество баров на графике
+        TERMINAL_CODEPAGE = 12, // Номер кодовой страницы языка
+        TERMINAL_NOTIFICATIONS_ENABLED = 26, // Разрешение на отправку уведомлений на смартфон
+    }
+
+    public enum ENUM_TIMEFRAMES
+    {
+        PERIOD_CURRENT = 0, // Текущий период
+        PERIOD_M1 = 1, // 1 минута
+        PERIOD_M5 = 5, // 5 минут
+        PERIOD_M15 = 15, // 15 минут
+        PERIOD_M30 = 30, // 30 минут
+        PERIOD_H1 = 60, // 1 час
+        PERIOD_H4 = 240, // 4 часа
+        PERIOD_D1 = 1440, // 1 день
+        PERIOD_W1 = 10080, // 1 неделя
+        PERIOD_MN1 = 43200, // 1 месяц
+    }
+
+    public enum ENUM_APPLIED_PRICE
+    {
+        PRICE_CLOSE = 0, // Цена закрытия
+        PRICE_OPEN = 1, // Цена открытия
+        PRICE_HIGH = 2, // Максимальная за период цена
+        PRICE_LOW = 3, // Минимальная за период цена
+        PRICE_MEDIAN = 4, // Медианная цена, (high+low)/2
+        PRICE_TYPICAL = 5, // Типичная цена, (high+low+close)/3
+        PRICE_WEIGHTED = 6, // Взвешенная цена закрытия, (high+low+close+close)/4
+    }
+
+    public enum OrdersSelectPool
+    {
+        MODE_TRADES = 0, // Открытые и отложенные ордера
+        MODE_HISTORY = 1, // Закрытые и удаленные ордера
+    }
 }
