@@ -193,7 +193,7 @@ namespace ClassLib.Trading
         }
         public bool IsThereTrailingStart()
         {
-            return Rules.Where( r => ( r.Type == ENUM_RULE_TYPE.ENUM_RULE_TYPE_TRAILING ) ).Count() > 0;
+            return Rules.Where( r => ( r.Type == ENUM_RULE_TYPE.TrailingStart ) ).Count() > 0;
         }
         /// <summary>
         /// Default constructor with zero initial values.
@@ -470,13 +470,13 @@ namespace ClassLib.Trading
             if( Math.Abs( target ) < Math.Abs( ProfitInPips ) && ProfitInPips * target > 0 )
                 return false;
             // check if already exists stop loss or take profit on the other side
-            if( ENUM_RULE_TYPE.ENUM_RULE_TYPE_SL_TP == type && Rules.Where<CRule>( r =>
-                r.Type == ENUM_RULE_TYPE.ENUM_RULE_TYPE_SL_TP &&
+            if( ENUM_RULE_TYPE.Close == type && Rules.Where<CRule>( r =>
+                r.Type == ENUM_RULE_TYPE.Close &&
                 target * r.TargetPips( m_cellSizePips ) > 0 ).Count() > 0 )
             {
                 foreach( CRule r in Rules )
                 {
-                    if( r.Type == ENUM_RULE_TYPE.ENUM_RULE_TYPE_SL_TP &&
+                    if( r.Type == ENUM_RULE_TYPE.Close &&
                         target * r.TargetPips( m_cellSizePips ) > 0 )
                     {
                         Rules.Remove( r );
@@ -484,7 +484,7 @@ namespace ClassLib.Trading
                     }
                 }
             }
-            if( ENUM_RULE_TYPE.ENUM_RULE_TYPE_TRAILING == type )
+            if( ENUM_RULE_TYPE.TrailingStart == type )
             {
                 if( cellCode < 0 || IsThereTrailingStart() ) return false;
             }
@@ -493,7 +493,7 @@ namespace ClassLib.Trading
             {
                 if( r.TargetPips( m_cellSizePips ) == target )
                 {
-                    if( type == ENUM_RULE_TYPE.ENUM_RULE_TYPE_NONE )
+                    if( type == ENUM_RULE_TYPE.None )
                     {
                         Rules.Remove( r );
                         break;
@@ -509,7 +509,7 @@ namespace ClassLib.Trading
                 }
             }
             // add
-            if( type != ENUM_RULE_TYPE.ENUM_RULE_TYPE_NONE )
+            if( type != ENUM_RULE_TYPE.None )
             {
                 Rules.Add( rule );
             }
@@ -541,7 +541,7 @@ namespace ClassLib.Trading
                 {
                     // check if it's a request for deleting
                     // then delete
-                    if( type == ENUM_RULE_TYPE.ENUM_RULE_TYPE_NONE )
+                    if( type == ENUM_RULE_TYPE.None )
                     {
                         Rules.RemoveAt( i );
                         // updated!
@@ -557,15 +557,15 @@ namespace ClassLib.Trading
                 }
             }
             //  keep new rule only if it's of other type than NONE
-            if( type != ENUM_RULE_TYPE.ENUM_RULE_TYPE_NONE )
+            if( type != ENUM_RULE_TYPE.None )
             {
                 // check if already exists stop loss or take profit on the other side
-                if( type == ENUM_RULE_TYPE.ENUM_RULE_TYPE_SL_TP && Rules.Where<CRule>( r =>
-                    r.Type == ENUM_RULE_TYPE.ENUM_RULE_TYPE_SL_TP && cellCode * r.CellCode > 0 ).Count() > 0 )
+                if( type == ENUM_RULE_TYPE.Close && Rules.Where<CRule>( r =>
+                    r.Type == ENUM_RULE_TYPE.Close && cellCode * r.CellCode > 0 ).Count() > 0 )
                 {
                     for( int i = Rules.Count - 1; i >= 0; i-- )
                     {
-                        if( Rules[i].Type == ENUM_RULE_TYPE.ENUM_RULE_TYPE_SL_TP &&
+                        if( Rules[i].Type == ENUM_RULE_TYPE.Close &&
                             cellCode * Rules[i].CellCode > 0 )
                         {
                             Rules.RemoveAt( i );

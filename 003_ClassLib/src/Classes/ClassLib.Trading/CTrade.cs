@@ -6,6 +6,8 @@ namespace ClassLib.Trading
 {
     public class CTrade: IEquatable<CTrade>
     {
+        public const int OP_BUY = MQLFunctions.OP_BUY;
+        public const int OP_SELL = MQLFunctions.OP_SELL;
         public static Mutex s_mutex = new Mutex();
         private const int SLIPPAGE = 10;     // 1 pip = 10 slippage points
         private const int ATTEMPTS_QTY = 5;
@@ -348,6 +350,8 @@ namespace ClassLib.Trading
                     trade.MagicNumber = magicNumber;
                     trade.Comment    = "mt4em";
                     trade.ProfitPips = trade.ProfitInPips();
+                    if (slPips > 0 || tpPips > 0)
+                        trade.SetStops(slPips, tpPips);
                 }
             }
             catch
@@ -358,6 +362,28 @@ namespace ClassLib.Trading
                 throw new Exception(msg);
             }
             return trade;
+        }
+        // sets the stop loss and take profit given in pips from the open price
+        protected void SetStops(double slPips, double tpPips)
+        {
+            try
+            {
+                CSymbol symbol = new CSymbol(Symbol);
+                double dir = IsBuy ? 1 : -1;
+                double sl = slPips > 0 ? Math.Round(OpenPrice - dir * slPips * symbol.Pip, symbol.Digits) : 0;
+                double tp = tpPips > 0 ? Math.Round(OpenPrice + dir * tpPips * symbol.Pip, symbol.Digits) : 0;
+                if (MQLFunctions.OrderModify(Ticket, OpenPrice, sl, tp))
+                {
+                    StopLoss = sl;
+                    TakeProfit = tp;
+                }
+                else
+                    CAccount.WriteToLog("CTrade.OpenTrade( #{0}): setting sl/tp failed: {1}", Ticket, MQLFunctions.ErrorDescription(MQLFunctions.GetLastError()));
+            }
+            catch (Exception ex)
+            {
+                CAccount.WriteToLog("CTrade.OpenTrade( #{0}): setting sl/tp failed: {1}", Ticket, ex.Message);
+            }
         }
         public static bool CloseTrade(int ticket, double closeLots = 0)
         {
@@ -436,7 +462,7 @@ namespace ClassLib.Trading
                     double price = MQLFunctions.SymbolInfoDouble(Symbol, ENUM_SYMBOL_INFO_DOUBLE.SYMBOL_ASK);
                     if(price > 0 && MQLFunctions.GetLastError() == 0)
                     {
-                        int    digits= MQLFunctions.SymbolInfoInteger(Symbol, ENUM_SYMBOL_INFO_INTEGER.SYMBOL_DIGITS);
+                        int    digits= (int)MQLFunctions.SymbolInfoInteger(Symbol, ENUM_SYMBOL_INFO_INTEGER.SYMBOL_DIGITS);
                         m_pip = price < 10 ? 0.0001 : 0.01;
                     }
                     else m_pip = 0.0001;

@@ -391,9 +391,9 @@ namespace ClassLib.Trading
 
             switch (rule.Type)
             {
-            case ENUM_RULE_TYPE.CLOSE_ALL:
-            case ENUM_RULE_TYPE.SET_BREAKEVEN:
-            case ENUM_RULE_TYPE.SET_LESS_STOPLOSS:
+            case ENUM_RULE_TYPE.Close:
+            case ENUM_RULE_TYPE.Breakeven:
+            case ENUM_RULE_TYPE.TrailingStopLoss:
                 {
                     content.LastOperation = ENUM_LAST_OP.LAST_OP_X;
                     try
@@ -409,7 +409,7 @@ namespace ClassLib.Trading
                 }
                 break;
 
-            case ENUM_RULE_TYPE.CLOSE_HALF:
+            case ENUM_RULE_TYPE.Half:
                 {
                     content.LastOperation = ENUM_LAST_OP.LAST_OP_CLOSE_HALF;
                     try
@@ -429,7 +429,7 @@ namespace ClassLib.Trading
                 }
                 break;
 
-            case ENUM_RULE_TYPE.OPEN_AND_SECURE:
+            case ENUM_RULE_TYPE.Double:
                 {
                     try
                     {
@@ -457,7 +457,7 @@ namespace ClassLib.Trading
                 }
                 break;
 
-            case ENUM_RULE_TYPE.TREND_SECURE_3L:
+            case ENUM_RULE_TYPE._3x:
                 {
                     try
                     {
@@ -485,7 +485,7 @@ namespace ClassLib.Trading
                 }
                 break;
 
-            case ENUM_RULE_TYPE.TREND_SECURE_4L:
+            case ENUM_RULE_TYPE._4x:
                 {
                     try
                     {
@@ -513,7 +513,7 @@ namespace ClassLib.Trading
                 }
                 break;
 
-            case ENUM_RULE_TYPE.REVERSE_3L:
+            case ENUM_RULE_TYPE.Reverse:
                 {
                     try
                     {
@@ -542,7 +542,7 @@ namespace ClassLib.Trading
                 }
                 break;
 
-            case ENUM_RULE_TYPE.REVERSE_5L:
+            case ENUM_RULE_TYPE.Reverse2x:
                 {
                     try
                     {
@@ -572,7 +572,7 @@ namespace ClassLib.Trading
                 }
                 break;
 
-            case ENUM_RULE_TYPE.REVERSE_HALF:
+            case ENUM_RULE_TYPE.ReverseHalf:
                 {
                     try
                     {
@@ -604,12 +604,12 @@ namespace ClassLib.Trading
 
             if (result)
             {
-                if (ENUM_RULE_TYPE.SET_BREAKEVEN == rule.Type)
+                if (ENUM_RULE_TYPE.Breakeven == rule.Type)
                 {
                     message = string.Format("{0}: {1} executed. {2}",
                         content.Pair, rule.ToString((int)Math.Round(content.BreakevenPips + content.BreakevenExtraPips)), message);
                 }
-                else if (ENUM_RULE_TYPE.SET_LESS_STOPLOSS == rule.Type)
+                else if (ENUM_RULE_TYPE.TrailingStopLoss == rule.Type)
                 {
                     message = string.Format("{0}: {1} executed. {2}",
                         content.Pair, rule.ToString((int)Math.Round(content.TrailingStopLoss)), message);
@@ -637,11 +637,11 @@ namespace ClassLib.Trading
             ENUM_RULE_TYPE ruleType = rule.Type;
             message = null;
 
-            if (ENUM_RULE_TYPE.CLOSE_ALL == ruleType || ENUM_RULE_TYPE.CLOSE_HALF == ruleType
-                || ENUM_RULE_TYPE.REVERSE_HALF == ruleType
-                || ENUM_RULE_TYPE.SET_BREAKEVEN == ruleType
-                || ENUM_RULE_TYPE.CLOSE_IF_IN_PROFIT == ruleType
-                || ENUM_RULE_TYPE.SET_LESS_STOPLOSS == ruleType)
+            if (ENUM_RULE_TYPE.Close == ruleType || ENUM_RULE_TYPE.Half == ruleType
+                || ENUM_RULE_TYPE.ReverseHalf == ruleType
+                || ENUM_RULE_TYPE.Breakeven == ruleType
+                || ENUM_RULE_TYPE.Equal == ruleType
+                || ENUM_RULE_TYPE.TrailingStopLoss == ruleType)
             {
                 // no restrictions on closing orders
                 return true;
@@ -665,11 +665,11 @@ namespace ClassLib.Trading
             var pair = content.Pair;
             message = null;
 
-            if (ENUM_RULE_TYPE.CLOSE_ALL == ruleType || ENUM_RULE_TYPE.CLOSE_HALF == ruleType
-                || ENUM_RULE_TYPE.REVERSE_HALF == ruleType
-                || ENUM_RULE_TYPE.SET_BREAKEVEN == ruleType
-                || ENUM_RULE_TYPE.CLOSE_IF_IN_PROFIT == ruleType
-                || ENUM_RULE_TYPE.SET_LESS_STOPLOSS == ruleType)
+            if (ENUM_RULE_TYPE.Close == ruleType || ENUM_RULE_TYPE.Half == ruleType
+                || ENUM_RULE_TYPE.ReverseHalf == ruleType
+                || ENUM_RULE_TYPE.Breakeven == ruleType
+                || ENUM_RULE_TYPE.Equal == ruleType
+                || ENUM_RULE_TYPE.TrailingStopLoss == ruleType)
             {
                 // no restrictions on closing orders
                 return true;

@@ -71,7 +71,7 @@ namespace ClassLib.Trading {
 
                     bool executedSuccesfull = m_executor.CheckSpreadRestrictions(strategyMaximalSpread, content, rule, out message);
                     if (executedSuccesfull) {
-                        if (ENUM_RULE_TYPE.RuleType_SliceAll != rule.Type) {
+                        if (ENUM_RULE_TYPE.NewTimedOrder != rule.Type) {
                             executedSuccesfull = m_executor.ExecuteRule(strategyMaxPipValue, rule, content, out message);
                         } else {
                             int op = rule.Value > 0 ? OP_BUY : OP_SELL;
