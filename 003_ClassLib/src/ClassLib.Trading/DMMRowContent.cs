@@ -504,7 +504,8 @@ namespace ClassLib.Trading
                         r.Value = val;
                         r.IsTriggered = false;
                         r.IsBlinking = false;
-                        break;
+                        IsChanged = true;
+                        return true;
                     }
                 }
             }
