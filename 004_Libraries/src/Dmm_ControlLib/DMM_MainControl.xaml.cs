@@ -190,10 +190,10 @@ namespace ControlLib
                     ApplyStrategy();
                 UpdateRows(true);
                 // Strategy
-                OnContextMenuClick(ENUM_ACTION_CODE.SHOW_STRATEGY_FILENAME, 0, Strategy.FileName);
+                OnContextMenuClick(ENUM_ACTION_CODE.STRATEGY_NAME_CHANGED, 0, Strategy.FileName);
             }
             else
-                OnContextMenuClick(ENUM_ACTION_CODE.SHOW_STRATEGY_FILENAME, 0, "");
+                OnContextMenuClick(ENUM_ACTION_CODE.STRATEGY_NAME_CHANGED, 0, "");
 
 
             Update(ref tradeCollection);
@@ -211,7 +211,7 @@ namespace ControlLib
             if(m_listRowContents != null)
             {
                 foreach(var item in m_listRowContents)
-                    item.LastOperation = ENUM_LAST_OP.WITHOUT_OPERATION;
+                    item.LastOperation = ENUM_LAST_OP.LAST_OP_NONE;
             }
         }
 
@@ -369,7 +369,7 @@ namespace ControlLib
             if (dlg.ShowDialog().Value == true)
             {
                 Strategy.Save(dlg.FileName);
-                OnContextMenuClick(ENUM_ACTION_CODE.SHOW_STRATEGY_FILENAME, 0, Strategy != null ? Strategy.FileName : "");
+                OnContextMenuClick(ENUM_ACTION_CODE.STRATEGY_NAME_CHANGED, 0, Strategy != null ? Strategy.FileName : "");
             }
         }
 
@@ -417,7 +417,7 @@ namespace ControlLib
             UpdateRowHeader(CellSizePips);
 
             OnRulesChanged(null);
-            OnContextMenuClick(ENUM_ACTION_CODE.SHOW_STRATEGY_FILENAME, 0, Strategy != null ? Strategy.FileName : "");
+            OnContextMenuClick(ENUM_ACTION_CODE.STRATEGY_NAME_CHANGED, 0, Strategy != null ? Strategy.FileName : "");
 
             m_dmmSettings.StrategyEnabled = dlg.Strategy.IsEnabled;
             m_dmmSettings.arrStrategyRules = dlg.Strategy.ListRules.ToArray();
@@ -538,12 +538,12 @@ namespace ControlLib
                 if (m_activityLog != null)
                     m_activityLog.Write("{0}: New position: {1}; Strategy P/L {2:F2}; BE {3:F1}", position.Symbol, position.ToString(), m_listRowContents[idxRow].TotalPL, m_listRowContents[idxRow].BreakevenPips);
 
-                if (ENUM_LAST_OP.ONE_HALF != m_listRowContents[idxRow].LastOperation && ENUM_LAST_OP.BREAK_EVEN != m_listRowContents[idxRow].LastOperation)
+                if (ENUM_LAST_OP.LAST_OP_CLOSE_HALF != m_listRowContents[idxRow].LastOperation && ENUM_LAST_OP.LAST_OP_REVERSE != m_listRowContents[idxRow].LastOperation)
                 {
-                    if (ENUM_LAST_OP.RESTART != m_listRowContents[idxRow].LastOperation)
+                    if (ENUM_LAST_OP.LAST_OP_RESTART != m_listRowContents[idxRow].LastOperation)
                     {
                         String message = null;
-                        m_executor.InitializeRestarting(Strategy, m_listRowContents[idxRow], position.Lots, position.Type, ref message);
+                        m_executor.InitializeRestarting(Strategy, m_listRowContents[idxRow], position.Lots, position.Type, out message);
                         if (message != null && m_activityLog != null)
                             m_activityLog.Write(message);
                         InitTotalPL(position.Symbol);
@@ -556,7 +556,7 @@ namespace ControlLib
                     ApplyStrategy(position.Symbol);                    
                 }
 
-                m_listRowContents[idxRow].LastOperation = ENUM_LAST_OP.WITHOUT_OPERATION;
+                m_listRowContents[idxRow].LastOperation = ENUM_LAST_OP.LAST_OP_NONE;
             }
         }
 
@@ -601,11 +601,11 @@ namespace ControlLib
             HideTrailingStopLoss(idxClosedPair);
 
             Boolean bContinueStrategy = false;
-            if (ENUM_LAST_OP.ONE_BY == m_listRowContents[idxClosedPair].LastOperation)// closed by [x]
+            if (ENUM_LAST_OP.LAST_OP_X == m_listRowContents[idxClosedPair].LastOperation)// closed by [x]
                 bContinueStrategy = !IsStrategyForRowRestarted(idxClosedPair);
-            else if (ENUM_LAST_OP.CLOSE_BY_ALL == m_listRowContents[idxClosedPair].LastOperation && Strategy != null && Strategy.IsRestartAfterCLoseAll)
+            else if (ENUM_LAST_OP.LAST_OP_CLOSE_ALL == m_listRowContents[idxClosedPair].LastOperation && Strategy != null && Strategy.IsRestartAfterCLoseAll)
                 bContinueStrategy = !IsStrategyForRowRestarted(idxClosedPair); // closed by [xAll]
-            else if (ENUM_LAST_OP.ONE_HALF == m_listRowContents[idxClosedPair].LastOperation || ENUM_LAST_OP.BREAK_EVEN == m_listRowContents[idxClosedPair].LastOperation)
+            else if (ENUM_LAST_OP.LAST_OP_CLOSE_HALF == m_listRowContents[idxClosedPair].LastOperation || ENUM_LAST_OP.LAST_OP_REVERSE == m_listRowContents[idxClosedPair].LastOperation)
                 bContinueStrategy = false;// closed by [1/2]
             else
                 bContinueStrategy = true;
@@ -624,15 +624,15 @@ namespace ControlLib
         {
             double totalPl = m_listRowContents[idxRow].TotalPL;
             String message = null;
-            CTrade restartedPosition = m_executor.DoRestart(m_listRowContents[idxRow], totalPl, ref message);
+            CTrade restartedPosition = m_executor.DoRestart(m_listRowContents[idxRow], totalPl, out message);
 
             if (message != null && m_activityLog != null)
                 m_activityLog.Write(message);
 
-            m_listRowContents[idxRow].LastOperation = ENUM_LAST_OP.WITHOUT_OPERATION;
+            m_listRowContents[idxRow].LastOperation = ENUM_LAST_OP.LAST_OP_NONE;
             if (restartedPosition != null)
             {
-                m_listRowContents[idxRow].LastOperation = ENUM_LAST_OP.RESTART;
+                m_listRowContents[idxRow].LastOperation = ENUM_LAST_OP.LAST_OP_RESTART;
                 m_listRowContents[idxRow].Rules.Clear();
                 m_listRowContents[idxRow].TotalPL = 0;
                 m_listRowContents[idxRow].UpdateBreakeven(0);
@@ -806,7 +806,7 @@ namespace ControlLib
                     pipsByStep = 1;
                 }
 
-               trigger = new CRule(ENUM_RULE_TYPE.BREAK_EVEN, pipsByStep);
+               trigger = new CRule(ENUM_RULE_TYPE.Breakeven, pipsByStep);
             }
             else if (m_listRowContents[index].IsTrailingStopLossReached())
             {
@@ -822,32 +822,32 @@ namespace ControlLib
                     pipsByStep = 1;
                 }
 
-                trigger = new CRule(ENUM_RULE_TYPE.MOVE_SL_BY_PIPS_ABS, pipsByStep);
+                trigger = new CRule(ENUM_RULE_TYPE.TrailingStopLoss, pipsByStep);
             }
             else
-                trigger = m_listRowContents[index].GetTriggeredTool(ref idxRule);
+                trigger = m_listRowContents[index].GetTriggeredTool(out idxRule);
 
             if (trigger != null)
             {
                 SuspendUpdate = true;
                 String errorMessage = null; 
-                Boolean bExecuted = m_executor.CheckSpreadRestrictions(Strategy == null ? 0 : Strategy.MaximalSpread, m_listRowContents[index], trigger, ref errorMessage);
+                Boolean bExecuted = m_executor.CheckSpreadRestrictions(Strategy == null ? 0 : Strategy.MaximalSpread, m_listRowContents[index], trigger, out errorMessage);
                 if (bExecuted)
-                    bExecuted = m_executor.CheckRuleRestrictions(Strategy, m_listRowContents[index], trigger, PLGGC.Value, MarginGGC.Value, ref errorMessage);
+                    bExecuted = m_executor.CheckRuleRestrictions(Strategy, m_listRowContents[index], trigger, PLGGC.Value, MarginGGC.Value, out errorMessage);
                 else
                     CPendingTasks.Add(Strategy == null ? 0 : Strategy.MaximalSpread, Strategy == null ? 0 : Strategy.MaxPipValue, m_listRowContents[index], trigger);
 
                 if (bExecuted)
                 {
-                    bExecuted = m_executor.ExecuteRule(Strategy == null ? 0 : Strategy.MaxPipValue, trigger, m_listRowContents[index], ref errorMessage);
+                    bExecuted = m_executor.ExecuteRule(Strategy == null ? 0 : Strategy.MaxPipValue, trigger, m_listRowContents[index], out errorMessage);
 
-                    if (bExecuted && ENUM_RULE_TYPE.BREAK_EVEN == trigger.Type)
+                    if (bExecuted && ENUM_RULE_TYPE.Breakeven == trigger.Type)
                     {
                         m_listRowContents[index].ApplyBreakeven = false;
                         m_listRowContents[index].BreakevenTriggered = true;
                     }
 
-                    if (bExecuted && ENUM_RULE_TYPE.MOVE_SL_BY_TRAILING == trigger.Type)
+                    if (bExecuted && ENUM_RULE_TYPE.TrailingStart == trigger.Type)
                     {
                         m_listRowContents[index].TrailingTriggered = true;
                         m_listRowContents[index].TrailingDistance = trigger.Value;
@@ -1355,7 +1355,7 @@ namespace ControlLib
 
             if (item.Name.Equals("open"))
             {
-                OnContextMenuClick(ENUM_ACTION_CODE.OPEN_NEW_MARKET_ORDER, 0, null);
+                OnContextMenuClick(ENUM_ACTION_CODE.NEW_TRADE, 0, null);
             }
             else if (item.Name.Equals("closeall"))
             {
@@ -1363,11 +1363,11 @@ namespace ControlLib
             }
             else if (item.Name.Equals("settings"))
             {
-                OnContextMenuClick(ENUM_ACTION_CODE.VISIBLE_PAIRS_SETTINGS, 0, null);
+                OnContextMenuClick(ENUM_ACTION_CODE.DMM_SETTINGS, 0, null);
             }
             else if (item.Name.Equals(DEFAULT_NAME))
             {
-                OnContextMenuClick(ENUM_ACTION_CODE.SHOW_STRATEGY_SETTINGS, 0, null);
+                OnContextMenuClick(ENUM_ACTION_CODE.DMM_STRATEGY, 0, null);
             }
         }
 
@@ -1385,38 +1385,38 @@ namespace ControlLib
         {
             switch (menuCode)
             {                 
-                case ENUM_ACTION_CODE.DRAW_SL_BY_POINTS_LINES:
-                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.SL_BY_POINTS, 0);
+                case ENUM_ACTION_CODE.ADD_RULE_HALF:
+                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.Half, 0);
                     break;
-                case ENUM_ACTION_CODE.DRAW_SL_BY_PERCENTAGE_LINES:
-                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.SL_BY_PERCENTAGE, 0);
+                case ENUM_ACTION_CODE.ADD_RULE_DOUBLE:
+                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.Double, 0);
                     break;
-                case ENUM_ACTION_CODE.DRAW_SL_BY_PIPS_LINES:
-                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.SL_BY_PIPS, 0);
+                case ENUM_ACTION_CODE.ADD_RULE_3X:
+                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE._3x, 0);
                     break;
-                case ENUM_ACTION_CODE.DRAW_TP_BY_POINTS_LINES:
-                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.TP_BY_POINTS, 0);
+                case ENUM_ACTION_CODE.ADD_RULE_4X:
+                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE._4x, 0);
                     break;
-                case ENUM_ACTION_CODE.MOVE_SL_BY_TRAILING:
-                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.MOVE_SL_BY_TRAILING, Math.Max(1, value));
+                case ENUM_ACTION_CODE.ADD_RULE_TRAILING:
+                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.TrailingStart, Math.Max(1, value));
                     break;
-                case ENUM_ACTION_CODE.DRAW_TP_BY_PERCENTAGE_LINES:
-                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.TP_BY_PERCENTAGE, 0);
+                case ENUM_ACTION_CODE.ADD_RULE_EQUAL:
+                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.Equal, 0);
                     break;
-                case ENUM_ACTION_CODE.DRAW_TP_BY_PIPS_LINES:
-                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.TP_BY_PIPS, 0);
+                case ENUM_ACTION_CODE.ADD_RULE_CLOSE:
+                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.Close, 0);
                     break;
-                case ENUM_ACTION_CODE.DRAW_CLOSE_BY_LINES:
-                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.CLOSE_BY, 0);
+                case ENUM_ACTION_CODE.ADD_RULE_REVERSE:
+                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.Reverse, 0);
                     break;
-                case ENUM_ACTION_CODE.DRAW_CLOSE_BY_HALF_LINES:
-                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.CLOSE_BY_HALF, 0);
+                case ENUM_ACTION_CODE.ADD_RULE_REVERSE2X:
+                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.Reverse2x, 0);
                     break;
-                case ENUM_ACTION_CODE.DRAW_CLOSE_BY_ALL_LINES:
-                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.CLOSE_ALL_BY, 0);
+                case ENUM_ACTION_CODE.ADD_RULE_REVERSEHALF:
+                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.ReverseHalf, 0);
                     break;
-                case ENUM_ACTION_CODE.DRAW_CLOSE_ALL_LINES:
-                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.CLOSE_ALL, 0);
+                case ENUM_ACTION_CODE.REMOVE_RULE:
+                    AddReplaceRule(pair, ticket, ENUM_RULE_TYPE.None, 0);
                     break;
                 
                 case ENUM_ACTION_CODE.ADD_CELL_ALERT:
@@ -1425,16 +1425,16 @@ namespace ControlLib
                 case ENUM_ACTION_CODE.REMOVE_CELL_ALERT:
                     RemoveCellAlert(pair, ticket);
                     break;
-                case ENUM_ACTION_CODE.ADD_POINT_ALERT:
+                case ENUM_ACTION_CODE.ADD_PIPVALUE_ALERT:
                     AddPipValueAlert(pair);
                     break;
-                case ENUM_ACTION_CODE.REMOVE_POINT_ALERT:
+                case ENUM_ACTION_CODE.REMOVE_PIPVALUE_ALERT:
                     RemovePipValueAlert(pair);
                     break;
-                case ENUM_ACTION_CODE.SHOW_STRATEGY_SETTINGS:
+                case ENUM_ACTION_CODE.DMM_STRATEGY:
                     StrategySettingsDialog();
                     break;
-                case ENUM_ACTION_CODE.VISIBLE_PAIRS_SETTINGS:
+                case ENUM_ACTION_CODE.DMM_SETTINGS:
                     DMMSettingsDialog();
                     break;
                 case ENUM_ACTION_CODE.APPLY_BREAKEVEN:
@@ -1446,7 +1446,7 @@ namespace ControlLib
                         {
                             int idxRow = IndexOfDmmRow(pair);
                             if (idxRow >= 0)
-                                m_listRowContents[idxRow].LastOperation = ENUM_LAST_OP.WITHOUT_OPERATION;
+                                m_listRowContents[idxRow].LastOperation = ENUM_LAST_OP.LAST_OP_NONE;
                         }
 
                         if (OnContextMenu != null)
@@ -1535,12 +1535,12 @@ namespace ControlLib
             }
 
             String message = null;
-            if (m_executor.IsCloseByPLTriggered(Strategy, m_baseBalance, balance, pl, ref message))
+            if (m_executor.IsCloseByPLTriggered(Strategy, m_baseBalance, balance, pl, out message))
             {
                 if (message != null && m_activityLog != null)
                     m_activityLog.Write(message);
 
-                SetLastOpOfNotflatRowsTo(ENUM_LAST_OP.CLOSE_BY_ALL);
+                SetLastOpOfNotflatRowsTo(ENUM_LAST_OP.LAST_OP_CLOSE_ALL);
                 SuspendUpdate = true;
                 Boolean bClosed = false;
                 try
@@ -1887,7 +1887,7 @@ namespace ControlLib
                 }
             }
 
-            DmmRowTotal.RowContent.ApplyStrategyRules(lstRules, Strategy.CellSizePips);
+            DmmRowTotal.RowContent.ApplyStrategyRules(lstRules, Strategy.CellSizePips, Strategy.ApplyBreakeven, Strategy.BreakevenExtraPips);
             if (Strategy.StrategyAlerts != null)
                 ApplyRowAlerts(-1, Strategy.StrategyAlerts.AllAlertCells(), Strategy.StrategyAlerts.PointAlert);
         }
@@ -2044,7 +2044,7 @@ namespace ControlLib
                 m_strategyStats.Finish(usedMargin, floatingPL, risk, reward, m_balance, m_nonSufficientFundsCounter);
 
                 if (OnContextMenu != null)
-                    OnContextMenu(ENUM_ACTION_CODE.ON_SAVE_DMM_STATISTICS, 0, null, m_strategyStats);
+                    OnContextMenu(ENUM_ACTION_CODE.NEW_STRATEGY_STATS, 0, null, m_strategyStats);
 
                 m_strategyStats = null;
             }
@@ -2223,7 +2223,7 @@ namespace ControlLib
                     double lots = symbol.NormalizeOrderLots(timedOrder.InLots ? timedOrder.Volume : timedOrder.Volume / symbol.PipValue);
 
                     int cmd = timedOrder.IsBuy ? (int)OrderType.OP_BUY : (int)OrderType.OP_SELL;
-                    CRule orderRule = new CRule(ENUM_RULE_TYPE.OPEN_POSITION, 0, (cmd == (int)OrderType.OP_BUY) ? lots : -lots);
+                    CRule orderRule = new CRule(ENUM_RULE_TYPE.NewTimedOrder, 0, (cmd == (int)OrderType.OP_BUY) ? lots : -lots);
 
                     int idxPair = IndexOfDmmRow(timedOrder.Pair);
                     if (idxPair >= 0 && !m_listRowContents[idxPair].IsFlatPosition)
@@ -2265,7 +2265,7 @@ namespace ControlLib
                     }
                     if (idxPair >= 0)
                     {
-                        if (!m_executor.CheckSpreadRestrictions(Strategy == null ? 0 : Strategy.MaximalSpread, m_listRowContents[idxPair], orderRule, ref message))
+                        if (!m_executor.CheckSpreadRestrictions(Strategy == null ? 0 : Strategy.MaximalSpread, m_listRowContents[idxPair], orderRule, out message))
                         {
                             if (m_activityLog != null && !String.IsNullOrEmpty(message))
                             {
@@ -2275,7 +2275,7 @@ namespace ControlLib
                             continue;
                         }
 
-                        if (!m_executor.CheckNewOrderRestrictions(Strategy, m_listRowContents[idxPair], timedOrder.InLots ? timedOrder.Volume * symbol.PipValue : timedOrder.Volume, PLGGC.Value, MarginGGC.Value, ref message))
+                        if (!m_executor.CheckNewOrderRestrictions(Strategy, m_listRowContents[idxPair], timedOrder.InLots ? timedOrder.Volume * symbol.PipValue : timedOrder.Volume, PLGGC.Value, MarginGGC.Value, out message))
                         {
                             if (m_activityLog != null && !String.IsNullOrEmpty(message))
                             {
@@ -2303,7 +2303,7 @@ namespace ControlLib
                     if (flag == true)
                     {
                         activeTrades.Add(trade);
-                        OnContextMenu(ENUM_ACTION_CODE.ON_SAVE_STRATEGY_TRADES, 0, null, activeTrades);
+                        OnContextMenu(ENUM_ACTION_CODE.UPDATE_TRADES_VIEW, 0, null, activeTrades);
                         if (m_activityLog != null)
                         {
                             this.Dispatcher.Invoke(DispatcherPriority.Render, new Action(() => { m_activityLog.Write("{0}: Timed order {1} opened", timedOrder.Pair, trade.ToString()); }));
@@ -2346,19 +2346,19 @@ namespace ControlLib
             String str = string.Empty;
             switch(op)
             {
-                case (ENUM_LAST_OP.ONE_BY):
+                case (ENUM_LAST_OP.LAST_OP_X):
                     str = "by [x]";
                     break;
-                case (ENUM_LAST_OP.ONE_HALF):
+                case (ENUM_LAST_OP.LAST_OP_CLOSE_HALF):
                     str = "by [1/2]";
                     break; 
-                case (ENUM_LAST_OP.CLOSE_BY_ALL):
+                case (ENUM_LAST_OP.LAST_OP_CLOSE_ALL):
                     str = "by [x all]";
                     break;
-                case (ENUM_LAST_OP.BREAK_EVEN):
+                case (ENUM_LAST_OP.LAST_OP_REVERSE):
                     str = "by [R]";
                     break;
-                case (ENUM_LAST_OP.RESTART):
+                case (ENUM_LAST_OP.LAST_OP_RESTART):
                     str = "by [re-start]";
                     break;
                 default:

@@ -286,7 +286,7 @@ namespace ControlLib
                     switch (rule.Type)
                     {
                         // Close
-                        case ENUM_RULE_TYPE.RULE_CLOSE:
+                        case ENUM_RULE_TYPE.Close:
                             if (!rule.IsTriggered)
                             {
                                 imgMarker.Source = (ImageSource)this.Resources["DMCloseRow"];
@@ -298,7 +298,7 @@ namespace ControlLib
                             break;
 
                         // Increase
-                        case ENUM_RULE_TYPE.RULE_INCREASE:
+                        case ENUM_RULE_TYPE.Double:
                             if (!rule.IsTriggered)
                             {
                                 imgMarker.Source = (ImageSource)this.Resources["DMIncreaseRow"];
@@ -310,7 +310,7 @@ namespace ControlLib
                             break;
 
                         // Decrease
-                        case ENUM_RULE_TYPE.RULE_DECREASE:
+                        case ENUM_RULE_TYPE.Half:
                             if (!rule.IsTriggered)
                             {
                                 imgMarker.Source = (ImageSource)this.Resources["DMDecreaseRow"];
@@ -322,7 +322,7 @@ namespace ControlLib
                             break;
 
                         // Equal
-                        case ENUM_RULE_TYPE.RULE_EQUAL:
+                        case ENUM_RULE_TYPE.Equal:
                             if (!rule.IsTriggered)
                             {
                                 imgMarker.Source = (ImageSource)this.Resources["DMEqualRow"];
@@ -334,7 +334,7 @@ namespace ControlLib
                             break;
 
                         // Retry
-                        case ENUM_RULE_TYPE.RULE_RETRY:
+                        case ENUM_RULE_TYPE.Reverse:
                             if (!rule.IsTriggered)
                             {
                                 imgMarker.Source = (ImageSource)this.Resources["DMRetryRow"];
@@ -346,7 +346,7 @@ namespace ControlLib
                             break;
 
                         // Retry2x
-                        case ENUM_RULE_TYPE.RULE_RETRY_2X:
+                        case ENUM_RULE_TYPE.Reverse2x:
                             if (!rule.IsTriggered)
                             {
                                 imgMarker.Source = (ImageSource)this.Resources["DMRetry2xRow"];
@@ -358,7 +358,7 @@ namespace ControlLib
                             break;
 
                         // RetryHalf
-                        case ENUM_RULE_TYPE.RULE_RETRY_HALF:
+                        case ENUM_RULE_TYPE.ReverseHalf:
                             if (!rule.IsTriggered)
                             {
                                 imgMarker.Source = (ImageSource)this.Resources["DMRetryHalfRow"];
@@ -370,7 +370,7 @@ namespace ControlLib
                             break;
 
                         // IncreaseX3 (Increase3x)
-                        case ENUM_RULE_TYPE.RULE_INCREASE_X3:
+                        case ENUM_RULE_TYPE._3x:
                             if (!rule.IsTriggered)
                             {
                                 imgMarker.Source = (ImageSource)this.Resources["DMIncreaseThreeRow"];
@@ -382,7 +382,7 @@ namespace ControlLib
                             break;
 
                         // IncreaseX4 (Increase4x)
-                        case ENUM_RULE_TYPE.RULE_INCREASE_X4:
+                        case ENUM_RULE_TYPE._4x:
                             if (!rule.IsTriggered)
                             {
                                 imgMarker.Source = (ImageSource)this.Resources["DMIncreaseFourRow"];
@@ -394,7 +394,7 @@ namespace ControlLib
                             break;
 
                         // TRAILING_STOP
-                        case ENUM_RULE_TYPE.RULE_TRAILING_STOP:
+                        case ENUM_RULE_TYPE.TrailingStart:
                             if (!rule.IsTriggered)
                             {
                                 imgMarker.Source = (ImageSource)this.Resources["DMTrailingStopRow"];
@@ -1002,31 +1002,31 @@ namespace ControlLib
 
             if (sourceMenu.Name.Equals("open"))
             {
-                OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_OPEN, 0, pair);
+                OnContextMenu(ENUM_ACTION_CODE.NEW_TRADE, 0, pair);
             }
             else if (sourceMenu.Name.Equals("close"))
             {
-                OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_CLOSE, 0, pair);
+                OnContextMenu(ENUM_ACTION_CODE.CLOSE_POSITION, 0, pair);
             }
             else if (sourceMenu.Name.Equals("closeall"))
             {
-                OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_CLOSEALL, 0, null);
+                OnContextMenu(ENUM_ACTION_CODE.CLOSE_ALL_TRADES, 0, null);
             }
             else if (sourceMenu.Name.Equals("strategy"))
             {
-                OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_SETSTRATEGY, 0, pair);
+                OnContextMenu(ENUM_ACTION_CODE.DMM_STRATEGY, 0, pair);
             }
             else if (sourceMenu.Name.Equals("settings"))
             {
-                OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_SETTINGS, 0, pair);
+                OnContextMenu(ENUM_ACTION_CODE.DMM_SETTINGS, 0, pair);
             }
             else if (sourceMenu.Name.Equals("point_alert"))
             {
-                OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_SET_POINT_ALERT, 0, pair);
+                OnContextMenu(ENUM_ACTION_CODE.ADD_PIPVALUE_ALERT, 0, pair);
             }
             else if (sourceMenu.Name.Equals("remove_point_alert"))
             {
-                OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_REMOVE_POINT_ALERT, 0, pair);
+                OnContextMenu(ENUM_ACTION_CODE.REMOVE_PIPVALUE_ALERT, 0, pair);
             }
             else if (sourceMenu.Name.Equals("beMenuItem"))
             {
@@ -1065,39 +1065,39 @@ namespace ControlLib
 
                 if (words[0] == "half")
                 {
-                    OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_ADD_HALF, cellCode, pair);
+                    OnContextMenu(ENUM_ACTION_CODE.ADD_RULE_HALF, cellCode, pair);
                 }
                 else if (words[0] == "double")
                 {
-                    OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_ADD_DOUBLE, cellCode, pair);
+                    OnContextMenu(ENUM_ACTION_CODE.ADD_RULE_DOUBLE, cellCode, pair);
                 }
                 else if (words[0] == "e3x")
                 {
-                    OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_ADD_EX3, cellCode, pair);
+                    OnContextMenu(ENUM_ACTION_CODE.ADD_RULE_3X, cellCode, pair);
                 }
                 else if (words[0] == "e4x")
                 {
-                    OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_ADD_EX4, cellCode, pair);
+                    OnContextMenu(ENUM_ACTION_CODE.ADD_RULE_4X, cellCode, pair);
                 }
                 else if (words[0] == "equal")
                 {
-                    OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_ADD_EQUAL, cellCode, pair);
+                    OnContextMenu(ENUM_ACTION_CODE.ADD_RULE_EQUAL, cellCode, pair);
                 }
                 else if (words[0] == "close")
                 {
-                    OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_ADD_CLOSE, cellCode, pair);
+                    OnContextMenu(ENUM_ACTION_CODE.ADD_RULE_CLOSE, cellCode, pair);
                 }
                 else if (words[0] == "reverse")
                 {
-                    OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_ADD_REVERSE, cellCode, pair);
+                    OnContextMenu(ENUM_ACTION_CODE.ADD_RULE_REVERSE, cellCode, pair);
                 }
                 else if (words[0] == "reverse2x")
                 {
-                    OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_ADD_REVERSE_2X, cellCode, pair);
+                    OnContextMenu(ENUM_ACTION_CODE.ADD_RULE_REVERSE2X, cellCode, pair);
                 }
                 else if (words[0] == "reverseHalf")
                 {
-                    OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_ADD_REVERSE_HALF, cellCode, pair);
+                    OnContextMenu(ENUM_ACTION_CODE.ADD_RULE_REVERSEHALF, cellCode, pair);
                 }
                 else if (words[0] == "trailing")
                 {
@@ -1106,24 +1106,24 @@ namespace ControlLib
                     tdlg.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                     if ((bool)tdlg.ShowDialog())
                     {
-                        OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_ADD_TRAILING, cellCode, pair, tdlg.TrailingDistance);
+                        OnContextMenu(ENUM_ACTION_CODE.ADD_RULE_TRAILING, cellCode, pair, tdlg.TrailingDistance);
                     }
                 }
                 else if (words[0] == "remove")
                 {
-                    OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_CONTEXT_REMOVE, cellCode, pair);
+                    OnContextMenu(ENUM_ACTION_CODE.REMOVE_RULE, cellCode, pair);
                 }
                 else if (words[0] == "property")
                 {
-                    OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_CONTEXT_PROPERTIES, cellCode, pair);
+                    OnContextMenu(ENUM_ACTION_CODE.EDIT_RULE, cellCode, pair);
                 }
                 else if (words[0] == "alert")
                 {
-                    OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_SET_ALERT, cellCode, pair);
+                    OnContextMenu(ENUM_ACTION_CODE.ADD_CELL_ALERT, cellCode, pair);
                 }
                 else if (words[0] == "removeAlert")
                 {
-                    OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_REMOVE_ALERT, cellCode, pair);
+                    OnContextMenu(ENUM_ACTION_CODE.REMOVE_CELL_ALERT, cellCode, pair);
                 }
             }
         }
@@ -1175,7 +1175,7 @@ namespace ControlLib
                     }
                     else if (e.ClickCount > 1 && OnContextMenu != null)
                     {
-                        OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_SET_ALERT, cellCode, "");
+                        OnContextMenu(ENUM_ACTION_CODE.ADD_CELL_ALERT, cellCode, "");
                     }
                 }
             }
@@ -1190,7 +1190,7 @@ namespace ControlLib
         {
             if (OnContextMenu != null && e.ClickCount > 1 && m_currentContent != null && string.IsNullOrEmpty(m_currentContent.Pair))
             {
-                OnContextMenu(ENUM_ACTION_CODE.ACTION_CODE_SET_POINT_ALERT, 0, "");
+                OnContextMenu(ENUM_ACTION_CODE.ADD_PIPVALUE_ALERT, 0, "");
             }
             else if (m_currentContent != null && !string.IsNullOrEmpty(m_currentContent.Pair) && OnCellClick != null)
             {

@@ -93,8 +93,8 @@ namespace ControlLib
 
 			switch (m_marketParamType)
 			{
-				case EOrderParamType.EPips: marketPipsRB.IsChecked = true; break;
-				case EOrderParamType.EPrice: marketPriceRB.IsChecked = true; break;
+				case EOrderParamType.Pips: marketPipsRB.IsChecked = true; break;
+				case EOrderParamType.Price: marketPriceRB.IsChecked = true; break;
 				default: marketRiskRB.IsChecked = true; break;
 			}
 
@@ -120,7 +120,7 @@ namespace ControlLib
 		{
 			switch (paramType)
 			{
-				case EOrderParamType.EPips:
+				case EOrderParamType.Pips:
 					SetNumUpDownForPips(control);
 					if (value > 0)
 					{
@@ -133,12 +133,12 @@ namespace ControlLib
 						control.IsAssigned = false;
 					}
 					break;
-				case EOrderParamType.EPrice:
+				case EOrderParamType.Price:
 					SetNumUpDownForPrice(control, ref m_symbol);
 					control.Value = 0;
 					control.IsAssigned = false;
 					break;
-				case EOrderParamType.ERisk:
+				case EOrderParamType.Risk:
 					SetNumUpDownForRisk(control);
 					if (value > 0)
 					{
@@ -151,7 +151,7 @@ namespace ControlLib
 						control.IsAssigned = false;
 					}
 					break;
-				case EOrderParamType.EProfit:
+				case EOrderParamType.Profit:
 					SetNumUpDownForProfit(control);
 					control.Value = (decimal)value;
 					control.IsAssigned = true;
@@ -173,7 +173,7 @@ namespace ControlLib
 				if (string.Compare(sym, m_symbol.Name, true) == 0) { return; }
 			}
 			//set to pips so that we don't have to worry about the market rate
-			if (m_marketParamType != EOrderParamType.EPips)
+			if (m_marketParamType != EOrderParamType.Pips)
 			{
 				marketPipsRB.IsChecked = true;
 				OnMarketPipsChecked(null, null);
@@ -233,12 +233,12 @@ namespace ControlLib
 			double val = 0.0;
 			if (marketTPNumUpDown.IsAssigned)
 			{
-				if (EOrderParamType.EPrice == m_marketParamType)
+				if (EOrderParamType.Price == m_marketParamType)
 				{
 					//price to pips
 					if (m_symbol != null) { val = Math.Abs(m_symbol.PriceToPips((double)marketTPNumUpDown.Value - m_symbol.Ask())); }
 				}
-				else if (EOrderParamType.ERisk == m_marketParamType)
+				else if (EOrderParamType.Risk == m_marketParamType)
 				{
 					val = RiskToPips((double)marketTPNumUpDown.Value, lotsCB.Value, m_balance);
 				}
@@ -249,12 +249,12 @@ namespace ControlLib
 			val = 0.0;
 			if (marketSLNumUpDown.IsAssigned)
 			{
-				if (EOrderParamType.EPrice == m_marketParamType)
+				if (EOrderParamType.Price == m_marketParamType)
 				{
 					//price to pips
 					if (m_symbol != null) { val = Math.Abs(m_symbol.PriceToPips(m_symbol.Ask() - (double)marketSLNumUpDown.Value)); }
 				}
-				else if (EOrderParamType.ERisk == m_marketParamType)
+				else if (EOrderParamType.Risk == m_marketParamType)
 				{
 					val = RiskToPips((double)marketSLNumUpDown.Value, lotsCB.Value, m_balance);
 				}
@@ -262,7 +262,7 @@ namespace ControlLib
 			SetNumUpDownForPips(marketSLNumUpDown);
 			if (val > 0) { marketSLNumUpDown.Value = (decimal)val; }
 
-			m_marketParamType = EOrderParamType.EPips;
+			m_marketParamType = EOrderParamType.Pips;
 		}
 
 		private void OnMarketPriceChecked(object sender, RoutedEventArgs e)
@@ -273,11 +273,11 @@ namespace ControlLib
 			double val = 0.0;
 			if (marketTPNumUpDown.IsAssigned)
 			{
-				if (m_marketParamType == EOrderParamType.EPips)
+				if (m_marketParamType == EOrderParamType.Pips)
 				{
 					val = m_symbol.Ask() + m_symbol.PipsToPrice((double)marketTPNumUpDown.Value);
 				}
-				else if (EOrderParamType.ERisk == m_marketParamType)
+				else if (EOrderParamType.Risk == m_marketParamType)
 				{
 					val = m_symbol.Ask() + m_symbol.PipsToPrice(RiskToPips((double)marketTPNumUpDown.Value, lotsCB.Value, m_balance));
 				}
@@ -288,11 +288,11 @@ namespace ControlLib
 			val = 0.0;
 			if (marketSLNumUpDown.IsAssigned)
 			{
-				if (m_marketParamType == EOrderParamType.EPips)
+				if (m_marketParamType == EOrderParamType.Pips)
 				{
 					val = m_symbol.Ask() - m_symbol.PipsToPrice((double)marketSLNumUpDown.Value);
 				}
-				else if (EOrderParamType.ERisk == m_marketParamType)
+				else if (EOrderParamType.Risk == m_marketParamType)
 				{
 					val = m_symbol.Ask() - m_symbol.PipsToPrice(RiskToPips((double)marketSLNumUpDown.Value, lotsCB.Value, m_balance));
 				}
@@ -300,18 +300,18 @@ namespace ControlLib
 			SetNumUpDownForPrice(marketSLNumUpDown, ref m_symbol);
 			if (val > 0) { marketSLNumUpDown.Value = (decimal)val; }
 
-			m_marketParamType = EOrderParamType.EPrice;
+			m_marketParamType = EOrderParamType.Price;
 		}
 		private void OnMarketRiskChecked(object sender, RoutedEventArgs e)
 		{
 			double val = 0;
 			if (marketTPNumUpDown.IsAssigned)
 			{
-				if (m_marketParamType == EOrderParamType.EPips)
+				if (m_marketParamType == EOrderParamType.Pips)
 				{
 					val = PipsToRisk((double)marketTPNumUpDown.Value, lotsCB.Value, m_balance);
 				}
-				else if (EOrderParamType.EPrice == m_marketParamType)
+				else if (EOrderParamType.Price == m_marketParamType)
 				{
 					//price to pips
 					if (m_symbol != null)
@@ -327,11 +327,11 @@ namespace ControlLib
 			val = 0;
 			if (marketSLNumUpDown.IsAssigned)
 			{
-				if (m_marketParamType == EOrderParamType.EPips)
+				if (m_marketParamType == EOrderParamType.Pips)
 				{
 					val = PipsToRisk((double)marketSLNumUpDown.Value, lotsCB.Value, m_balance);
 				}
-				else if (EOrderParamType.EPrice == m_marketParamType)
+				else if (EOrderParamType.Price == m_marketParamType)
 				{
 					//price to pips
 					if (m_symbol != null)
@@ -344,15 +344,15 @@ namespace ControlLib
 			SetNumUpDownForRisk(marketSLNumUpDown);
 			if (val > 0) { marketSLNumUpDown.Value = (decimal)val; }
 
-			m_marketParamType = EOrderParamType.ERisk;
+			m_marketParamType = EOrderParamType.Risk;
 		}
 		private void OnSetAsDefault(object sender, RoutedEventArgs e)
 		{
 			m_defaultParams.Lots = m_inPipValueSize ? 0.0 : lotsCB.Value;
 			m_defaultParams.VolumeInPipValue = m_inPipValueSize ? (double)pipValueNumUpDown.Value : 0.0;
-			if (marketPipsRB.IsChecked.Value) { m_defaultParams.SLTPType = EOrderParamType.EPips; }
-			else if (marketPriceRB.IsChecked.Value) { m_defaultParams.SLTPType = EOrderParamType.EPrice; }
-			else { m_defaultParams.SLTPType = EOrderParamType.ERisk; }
+			if (marketPipsRB.IsChecked.Value) { m_defaultParams.SLTPType = EOrderParamType.Pips; }
+			else if (marketPriceRB.IsChecked.Value) { m_defaultParams.SLTPType = EOrderParamType.Price; }
+			else { m_defaultParams.SLTPType = EOrderParamType.Risk; }
 			m_defaultParams.MarketTP = marketTPNumUpDown.IsAssigned ? (double)marketTPNumUpDown.Value : 0.0;
 			m_defaultParams.MarketSL = marketSLNumUpDown.IsAssigned ? (double)marketSLNumUpDown.Value : 0.0;
 			IsMarketFormDirty = false;
@@ -508,12 +508,12 @@ namespace ControlLib
 			double fpips = 0.0;
 			if (marketTPNumUpDown.IsAssigned)
 			{
-				if (EOrderParamType.EPrice == m_marketParamType)
+				if (EOrderParamType.Price == m_marketParamType)
 				{
 					//price to pips
 					fpips = Math.Abs(m_symbol.PriceToPips((double)marketTPNumUpDown.Value - m_symbol.Ask()));
 				}
-				else if (EOrderParamType.ERisk == m_marketParamType)
+				else if (EOrderParamType.Risk == m_marketParamType)
 				{
 					fpips = RiskToPips((double)marketTPNumUpDown.Value, lotsCB.Value, m_balance);
 				}
@@ -530,11 +530,11 @@ namespace ControlLib
 			double fpips = 0.0;
 			if (marketSLNumUpDown.IsAssigned)
 			{
-				if (EOrderParamType.EPrice == m_marketParamType)
+				if (EOrderParamType.Price == m_marketParamType)
 				{
 					fpips = Math.Abs(m_symbol.PriceToPips(m_symbol.Ask() - (double)marketSLNumUpDown.Value));
 				}
-				else if (EOrderParamType.ERisk == m_marketParamType)
+				else if (EOrderParamType.Risk == m_marketParamType)
 				{
 					fpips = RiskToPips((double)marketSLNumUpDown.Value, lotsCB.Value, m_balance);
 				}

@@ -39,7 +39,7 @@ namespace ControlLib
             InitializeLabels(5);
 
             Strategy = null;
-            m_selectedIconType = ENUM_RULE_TYPE.NONE;
+            m_selectedIconType = ENUM_RULE_TYPE.None;
             m_isStrategyChanged = false;
         }
 
@@ -119,12 +119,12 @@ namespace ControlLib
             }
 
             // Place new rules.
-            if (m_selectedIconType != ENUM_RULE_TYPE.NONE)
+            if (m_selectedIconType != ENUM_RULE_TYPE.None)
             {
                 double trailingDistance = 0.0;
 
                 // Trailing rules need user input.
-                if (ENUM_RULE_TYPE.TRAILING == m_selectedIconType)
+                if (ENUM_RULE_TYPE.TrailingStart == m_selectedIconType)
                 {
                     if (false == IsPlacingTrailingAllowed(cellCode))
                     {
@@ -172,7 +172,7 @@ namespace ControlLib
 
             foreach (CRule aRule in Strategy.ListRules)
             {
-                if (ENUM_RULE_TYPE.TRAILING == aRule.Type)
+                if (ENUM_RULE_TYPE.TrailingStart == aRule.Type)
                 {
                     return false;
                 }
@@ -280,25 +280,25 @@ namespace ControlLib
         {
             switch (type)
             {
-                case ENUM_RULE_TYPE.CLOSE:
+                case ENUM_RULE_TYPE.Close:
                     return Resources["DMClose"] as DrawingImage;
-                case ENUM_RULE_TYPE.DOUBLE:
+                case ENUM_RULE_TYPE.Double:
                     return Resources["DMIncrease"] as DrawingImage;
-                case ENUM_RULE_TYPE.HALF:
+                case ENUM_RULE_TYPE.Half:
                     return Resources["DMHalf"] as DrawingImage;
-                case ENUM_RULE_TYPE.LEVEL:
+                case ENUM_RULE_TYPE.Equal:
                     return Resources["DMEqual"] as DrawingImage;
-                case ENUM_RULE_TYPE.RETRY:
+                case ENUM_RULE_TYPE.Reverse:
                     return Resources["DMRetry"] as DrawingImage;
-                case ENUM_RULE_TYPE.RETRY_2X:
+                case ENUM_RULE_TYPE.Reverse2x:
                     return Resources["DMRetry2x"] as DrawingImage;
-                case ENUM_RULE_TYPE.RETRY_HALF:
+                case ENUM_RULE_TYPE.ReverseHalf:
                     return Resources["DMRetryHalf"] as DrawingImage;
-                case ENUM_RULE_TYPE.TRIPLE:
+                case ENUM_RULE_TYPE._3x:
                     return Resources["DMIncreaseThree"] as DrawingImage;
-                case ENUM_RULE_TYPE.QUADRUPLE:
+                case ENUM_RULE_TYPE._4x:
                     return Resources["DMIncreaseFour"] as DrawingImage;
-                case ENUM_RULE_TYPE.TRAILING:
+                case ENUM_RULE_TYPE.TrailingStart:
                     return Resources["DMTrailingStop"] as DrawingImage;
                 default:
                     return null;
