@@ -24,7 +24,7 @@ namespace ControlLib
         private void Renew_Click(object sender, RoutedEventArgs e)
         {
             var renewLink = new Uri(SUBSCRIPTION_LINK, UriKind.Absolute);
-            System.Diagnostics.Process.Start(renewLink.AbsoluteUri);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(renewLink.AbsoluteUri) { UseShellExecute = true });
             DialogResult = false;
             this.Close();
         }
