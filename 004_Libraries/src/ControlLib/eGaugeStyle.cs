@@ -1,0 +1,10 @@
+namespace ControlLib
+{
+	/// <summary>
+	/// Look of a GaugeControl.
+	/// </summary>
+	public enum eGaugeStyle
+	{
+		Default
+	}
+}
