@@ -125,7 +125,7 @@ namespace MT4_CalroLin
 			string executedMessage = null;
 
 			// due to pending order(s) trades may be closed/created so we must reevaluate
-			if (CPendingTasks.Run(ref executedMessage))
+			if (CPendingTasks.Run(out executedMessage))
 			{
 				WriteToActivity(executedMessage);
 			}
@@ -146,7 +146,7 @@ namespace MT4_CalroLin
 			var state = dmmControl.ScheduledTasks.State();
 			var strategy = dmmControl.ScheduledTasks[dmmControl.ScheduledTasks.CurrentStrategyIndex];
 			scheduledTasksControl.UpdateState(state, strategy);
-			if (ENUM_RUNNIG_STATE.START_STRATEGY == state)
+			if (ENUM_RUNNIG_STATE.START_TIME == state)
 			{
 				var filename = strategy.StrategyFileName;
 				dmmControl.Strategy = DMMStrategy.Load(filename);
@@ -159,7 +159,7 @@ namespace MT4_CalroLin
 				}
 
 			}
-			else if (ENUM_RUNNIG_STATE.STOP_STRATEGY == state)
+			else if (ENUM_RUNNIG_STATE.STOP_TIME == state)
 			{
 				activityCtrl.Write("Scheduled startegy {0} is being stopped...", strategy.StrategyName);
 				dmmControl.Strategy = new DMMStrategy();
@@ -777,7 +777,7 @@ namespace MT4_CalroLin
 
 		private void Trading_CloseAllTRades_Click(object sender, RoutedEventArgs e)
 		{
-			OnContextMenu(ENUM_ACTION_CODE.ACTION_CLOSE_ALL_TRADES, 0, null, null);
+			OnContextMenu(ENUM_ACTION_CODE.CLOSE_ALL_TRADES, 0, null, null);
 		}
 
 		private void BalanceGraph_Click(object sender, RoutedEventArgs e)
@@ -829,7 +829,7 @@ namespace MT4_CalroLin
 		private void HelpViewHelp_Click(object sender, RoutedEventArgs e)
 		{
 			Uri helpUri = new Uri(HELP_URL, UriKind.Absolute);
-			Process.Start(helpUri.AbsoluteUri);
+			Process.Start(new ProcessStartInfo(helpUri.AbsoluteUri) { UseShellExecute = true });
 		}
 
 		private void HelpAbout_Click(object sender, RoutedEventArgs e)
@@ -862,25 +862,25 @@ namespace MT4_CalroLin
 		{
 			switch (actionCode)
 			{
-				case ENUM_ACTION_CODE.ACTION_OPEN_TRADE:
+				case ENUM_ACTION_CODE.NEW_TRADE:
 					Dispatcher.BeginInvoke(() =>
 					{
 						ShowNewTradeSimpleDialog(symbol);
 					}, System.Windows.Threading.DispatcherPriority.Normal);
 					break;
-				case ENUM_ACTION_CODE.ACTION_CLOSE_TRADE:
+				case ENUM_ACTION_CODE.CLOSE_TRADE:
 					Dispatcher.BeginInvoke(() =>
 					{
 						CloseTrade(ticket, string.Format("User closed #{0}", ticket));
 					}, System.Windows.Threading.DispatcherPriority.Normal);
 					break;
-				case ENUM_ACTION_CODE.ACTION_CLOSE_POSITION:
+				case ENUM_ACTION_CODE.CLOSE_POSITION:
 					Dispatcher.BeginInvoke(() =>
 					{
 						ClosePosition(symbol, string.Format("User closed {0} position", symbol));
 					}, System.Windows.Threading.DispatcherPriority.Normal);
 					break;
-				case ENUM_ACTION_CODE.ACTION_CLOSE_ALL_TRADES:
+				case ENUM_ACTION_CODE.CLOSE_ALL_TRADES:
 					var answer = MessageBox.Show(" All trades will be closed. Continue?", "Close All Trades", MessageBoxButton.YesNo);
 					if (MessageBoxResult.Yes == answer)
 					{
@@ -890,7 +890,7 @@ namespace MT4_CalroLin
 						tCloseAll.Start();
 					}
 					break;
-				case ENUM_ACTION_CODE.ACTION_STATISTICS:
+				case ENUM_ACTION_CODE.NEW_STRATEGY_STATS:
 					if (param is CStrategyStats)
 					{
 						var cntxParam = param as CStrategyStats;
@@ -902,10 +902,10 @@ namespace MT4_CalroLin
 						RecordingsCntrl.Update();
 					}
 					break;
-				case ENUM_ACTION_CODE.ACTION_UPDATE_WINDOW_TITLE:
+				case ENUM_ACTION_CODE.STRATEGY_NAME_CHANGED:
 					(Application.Current as App).UpdateWindowTitle(symbol);
 					break;
-				case ENUM_ACTION_CODE.ACTION_NONE:
+				case ENUM_ACTION_CODE.UPDATE_TRADES_VIEW:
 					if (param is CTradeCollection)
 					{
 						// DMM Control sent us one-time updated trade list because user deleted or reload strategy settings
