@@ -178,6 +178,7 @@ namespace ControlLib
             InitDmmRowControls(arrDmmPairs);
 
             Strategy = new DMMStrategy(settings);
+            UpdateTimedOrdersTimer();
 
             DmmRowTotal.Initialize(null, CellSizePips);
             DmmRowTotal.Update();
