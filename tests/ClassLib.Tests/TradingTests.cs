@@ -211,16 +211,44 @@ namespace ClassLib.Tests
             Assert.True(m_executor.CheckSpreadRestrictions(2, row, new CRule(ENUM_RULE_TYPE.Close, 3), out message));
 
             CPendingTasks.Add(2, 0, row, rule);
+            CPendingTasks.Add(0, 0, new DMMRowContent(new CSymbol("USDJPY"), 5), new CRule(ENUM_RULE_TYPE.NewTimedOrder, 0, -0.3));
             Assert.True(CPendingTasks.Exists("EURUSD"));
             Assert.False(CPendingTasks.Run(out message));       // not before its delay
             m_terminal.SetSpread("EURUSD", 10);
+            var messages = new System.Collections.Generic.List<string>();
             var deadline = DateTime.Now.AddSeconds(15);
-            while (!CPendingTasks.Run(out message) && DateTime.Now < deadline)
-                Thread.Sleep(250);
+            while ((CPendingTasks.Exists("EURUSD") || CPendingTasks.Exists("USDJPY")) && DateTime.Now < deadline)
+            {
+                if (CPendingTasks.Run(out message))
+                    messages.Add(message);
+                Thread.Sleep(100);
+            }
 
-            Assert.StartsWith("Retrying EURUSD: 2x at 10 pips executed", message);
-            Assert.False(CPendingTasks.Exists("EURUSD"));
+            Assert.Contains(messages, m => m.StartsWith("Retrying EURUSD: 2x at 10 pips executed"));
+            Assert.Contains("Retrying Sell executed", messages);
             Assert.Equal(0.2, Position("EURUSD").Lots, 2);
+            Assert.False(Position("USDJPY").IsBuy);
+            Assert.Equal(0.3, Position("USDJPY").Lots, 2);
+        }
+
+        [Fact]
+        public void RowAlertBlinksOnceFiredUntilAcknowledged()
+        {
+            var alerts = new CRowAlerts();
+            alerts.SetAlert(3, true, null);
+            alerts.SetAlert(-2, true, false);
+            var before = new CRowAlerts(alerts);
+
+            alerts.SetAlert(3, false, true);          // fired: no longer armed, blinking
+
+            Assert.False(alerts.GetAlert(3));
+            Assert.True(alerts.HasTriggeredAlert(3));
+            Assert.Equal(new[] { -2 }, alerts.AllAlerts());
+            Assert.Equal(new[] { 3 }, alerts.AllBlinkAlerts());
+            Assert.Equal(new[] { 3, -2 }, before.AllAlerts());
+            Assert.Empty(before.AllBlinkAlerts());
+            alerts.RemoveTriggeredAlerts();
+            Assert.False(alerts.HasTriggeredAlert(3));
         }
 
         [Fact]
