@@ -66,6 +66,9 @@ namespace ClassLib.Tests
             WriteSubscriptionFile();
 
             Assert.Equal(-1, CProtection.ValidateClient());
+            // a server that answers with an error status (here a wrong path) refuses too
+            Environment.SetEnvironmentVariable(URL_VARIABLE, m_server.Url + "wrong/");
+            Assert.Equal(-1, CProtection.ValidateClient());
         }
 
         [Fact]
@@ -81,6 +84,8 @@ namespace ClassLib.Tests
         {
             StartServer("1.0.0.0");
 
+            Assert.Equal(-1, CProtection.Register("Ann", "Trader", "ann@example.com", "secret"));
+            Environment.SetEnvironmentVariable(URL_VARIABLE, m_server.Url + "wrong/");
             Assert.Equal(-1, CProtection.Register("Ann", "Trader", "ann@example.com", "secret"));
             Assert.False(File.Exists(CAppSettings.AppDataFolder + "subscription.dat"));
         }

@@ -5,6 +5,8 @@ using System.Xml.Serialization;
 namespace MT4_CalroLin
 {
 	// the application's settings: ClassLib.Core's plus the main window's state and bounds
+	// (its own XML type name: the base class's is the same, and XmlSerializer refuses the pair)
+	[XmlType("AppSettings")]
 	public class CAppSettings : ClassLib.Core.CAppSettings
 	{
 		public WindowState WindowState { get; set; }

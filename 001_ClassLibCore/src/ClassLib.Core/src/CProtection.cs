@@ -18,7 +18,7 @@ namespace ClassLib.Core
             get { return CAppSettings.AppDataFolder + SUBSCRIPTION_FILE_NAME; }
         }
 
-        // >0 days left, 0 expired, -1 no subscription file or refused by the server, -2 server unreachable
+        // >0 days left, 0 expired, -1 no subscription file or refused by the server, -2 server unreachable (no answer)
         public static int ValidateClient()
         {
             if (!File.Exists(SubscriptionFile))
@@ -31,14 +31,14 @@ namespace ClassLib.Core
             {
                 return ToCode(CVendorRequest.Send("subscription?email=" + CVendorRequest.Encode(email), null));
             }
-            catch (WebException)
+            catch (WebException ex)
             {
-                return -2;
+                return (ex.Response == null) ? -2 : -1;  // an error status is an answer: refused
             }
         }
 
-        // days granted (>= 0, the e-mail is then stored in subscription.dat), -1 the server refuses the e-mail,
-        // -2 the request failed. A WebException does not propagate: it is returned as -2, like ValidateClient does.
+        // days granted (>= 0, the e-mail is then stored in subscription.dat), -1 the server refuses the e-mail
+        // (or answers with an error), -2 no answer came. A WebException does not propagate, like in ValidateClient.
         public static int Register(string firstName, string lastName, string email, string password)
         {
             string form = "first=" + CVendorRequest.Encode(firstName)
@@ -50,9 +50,9 @@ namespace ClassLib.Core
             {
                 code = ToCode(CVendorRequest.Send("register", form));
             }
-            catch (WebException)
+            catch (WebException ex)
             {
-                return -2;
+                return (ex.Response == null) ? -2 : -1;
             }
 
             if (code >= 0)
@@ -63,12 +63,12 @@ namespace ClassLib.Core
             return code;
         }
 
-        // the server's reply: days (>= 0), -1 for any refusal (negative number), -2 when it is not a number
+        // the server's reply: days (>= 0), -1 for any refusal (negative number or not a number)
         private static int ToCode(string reply)
         {
             int days;
             if (!int.TryParse(reply, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out days))
-                return -2;
+                return -1;
             return days < 0 ? -1 : days;
         }
     }

@@ -613,6 +613,10 @@ namespace MT4_CalroLin
 
 		protected void SaveSettings()
 		{
+			if (dmmControl.DMMSettings == null)
+			{
+				return;  // closed before the DMM control was initialised: keep the settings of the last session
+			}
 			CAppSettings settings = (Application.Current as App).AppSettings;
 			settings.WindowState = this.WindowState;
 			settings.RestoreBounds = this.RestoreBounds;
