@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Threading;
 using System.Windows;
 
 namespace MT4_CalroLin
@@ -8,7 +10,25 @@ namespace MT4_CalroLin
 	{
 		private const string TITLE = "Exit Manager";
 
+		// one copy a user session: a second start asks the running one to come to the foreground and shuts down
+		private const string SHOW_EVENT_NAME = "MT4 Exit Manager - show";
+		private readonly EventWaitHandle m_showEvent;
+
 		public CAppSettings AppSettings { get; private set; }
+
+		public App()
+		{
+			bool isFirst;
+			m_showEvent = new EventWaitHandle(false, EventResetMode.AutoReset, SHOW_EVENT_NAME, out isFirst);
+			if (!isFirst)
+			{
+				m_showEvent.Set();
+				Shutdown();  // before Run: WPF then skips OnStartup and the main window
+				return;
+			}
+			ThreadPool.RegisterWaitForSingleObject(m_showEvent, (state, timedOut) =>
+				Dispatcher.BeginInvoke(new Action(() => (MainWindow as MainWindow)?.BringToForeground())), null, Timeout.Infinite, false);
+		}
 
 		protected override void OnStartup(StartupEventArgs e)
 		{
