@@ -48,7 +48,8 @@ namespace MT4Terminal
         {
             for (int i = 0; i < LISTENERS; i++)
             {
-                StartListener(PIPE_NAME, ServeRequest);
+                // each request on its own thread: the listener opens its next instance before the request is served
+                StartListener(PIPE_NAME, pipe => new Thread(() => ServeRequest(pipe)) { IsBackground = true, Name = "MT4Terminal request" }.Start());
                 StartListener(DDE_PIPE_NAME, StartDdeSession);
             }
             if (m_movePrices)
