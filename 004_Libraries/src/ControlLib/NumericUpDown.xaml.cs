@@ -7,8 +7,8 @@ using System.Windows.Input;
 namespace ControlLib
 {
 	/// <summary>
-	/// Number box with up/down buttons. The value is kept at or above MinValue and rounded to
-	/// DecimalPlaces; the buttons and the arrow keys step it by MinorDelta. Typed text is taken
+	/// Number box with up/down buttons. The value is kept at or above MinValue and shown rounded to
+	/// DecimalPlaces (the value itself is not rounded); the buttons and the arrow keys step it by MinorDelta. Typed text is taken
 	/// as soon as it is a valid number; invalid text reverts when the box loses focus.
 	/// ValueChanged is raised whenever the value changes, whether the user or code changed it.
 	/// </summary>
@@ -92,7 +92,7 @@ namespace ControlLib
 
 		private void ChangeValue(decimal value)
 		{
-			value = Math.Round(Math.Max(value, m_minValue), m_decimalPlaces, MidpointRounding.AwayFromZero);
+			value = Math.Max(value, m_minValue);
 			if (value == m_value) { return; }
 			m_value = value;
 			RaiseEvent(new ValueChangedRoutedEventArgs(ValueChangedEvent, this));

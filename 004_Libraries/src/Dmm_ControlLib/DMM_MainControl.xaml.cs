@@ -175,9 +175,8 @@ namespace ControlLib
             else
                 arrDmmPairs = settings.arrVisiblePairs; 
 
-            InitDmmRowControls(arrDmmPairs);
-
             Strategy = new DMMStrategy(settings);
+            InitDmmRowControls(arrDmmPairs);    // after the strategy: rows take its cell size
             UpdateTimedOrdersTimer();
 
             DmmRowTotal.Initialize(null, CellSizePips);
@@ -316,6 +315,7 @@ namespace ControlLib
             if (!dialogResult.HasValue || dialogResult.Value == false)
                 return;
 
+            dlg.StrategyRow.IsStrategyChanged = true;   // a new strategy: its rules replace the current ones
             UpdateStategySettings(ref dlg);
         }
 
@@ -344,6 +344,7 @@ namespace ControlLib
                 dlgRes = settingsDlg.ShowDialog();
                 if (dlgRes.Value)
                 {
+                    settingsDlg.StrategyRow.IsStrategyChanged = true;   // an opened strategy: its rules replace the current ones
                     UpdateStategySettings(ref settingsDlg);
                 }
             }
@@ -370,6 +371,7 @@ namespace ControlLib
             if (dlg.ShowDialog().Value == true)
             {
                 Strategy.Save(dlg.FileName);
+                m_dmmSettings.StartegyFileName = Strategy.FileName;
                 OnContextMenuClick(ENUM_ACTION_CODE.STRATEGY_NAME_CHANGED, 0, Strategy != null ? Strategy.FileName : "");
             }
         }
@@ -429,6 +431,7 @@ namespace ControlLib
             m_dmmSettings.CloseByPLessThan = dlg.Strategy.CloseByPLessThan;
             m_dmmSettings.MaximalSpread = dlg.Strategy.MaximalSpread;
             m_dmmSettings.arrAlerts = dlg.Strategy.StrategyAlerts.AllAlertCells();
+            m_dmmSettings.PointAlert = dlg.Strategy.StrategyAlerts.PointAlert;
             m_dmmSettings.AlertBoxParams = new CAlertBoxParams(dlg.Strategy.StrategyAlerts.AlertBoxParams);
             m_dmmSettings.StartegyFileName = dlg.Strategy.FileName;
             m_dmmSettings.AutoTradeTime = DateTime.MinValue == dlg.Strategy.AutoTradeTime || dlg.Strategy.AutoTradeTime.AddSeconds(60) < DateTime.Now ? DateTime.MinValue : dlg.Strategy.AutoTradeTime;
@@ -2129,7 +2132,7 @@ namespace ControlLib
                                             {
                                                 Dispatcher.Invoke( (ThreadStart)delegate()
                                                 {
-                                                    CAlertParams alertParams = boxParams == null ? new CAlertParams(AlertParams) : new CAlertParams(boxParams);
+                                                    CAlertParams alertParams = boxParams == null ? new CAlertParams(CAlertBoxParams.DefaultParams) : new CAlertParams(boxParams);
                                                     if(!alertParams.ShowAlertWin)
                                                         alertParams.PlaySoundOnce = true;
 

@@ -1287,6 +1287,12 @@ namespace ControlLib
         /// <returns></returns>
         public bool HasTriggeredAlert(int cellCode)
         {
+            if (cellCode == 0)
+            {
+                // the centre cell answers for the pip value alert, which RowAlerts does not record
+                object maybe = this.FindName("AlertPointValueIMG_Blink");
+                return maybe != null && maybe is Image && (System.Windows.Visibility.Visible == ((Image)maybe).Visibility);
+            }
             return m_currentContent.RowAlerts.HasTriggeredAlert(cellCode);
         }
 

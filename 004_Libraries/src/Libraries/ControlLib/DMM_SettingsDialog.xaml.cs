@@ -30,6 +30,7 @@ namespace ControlLib
         {
             InitializeComponent();
 
+            addBtn.Content      = " >>> ";
             removeBtn.Content   = " <<< ";
             SelectedPairs       = arrSelectedPairs;
 
