@@ -151,6 +151,7 @@ namespace ClassLib.Tests
         [InlineData(ENUM_RULE_TYPE.Double, 0.4, true, ENUM_LAST_OP.LAST_OP_NONE)]
         [InlineData(ENUM_RULE_TYPE.Half, 0.1, true, ENUM_LAST_OP.LAST_OP_CLOSE_HALF)]
         [InlineData(ENUM_RULE_TYPE.Close, 0.0, true, ENUM_LAST_OP.LAST_OP_X)]
+        [InlineData(ENUM_RULE_TYPE.Equal, 0.0, true, ENUM_LAST_OP.LAST_OP_X)]
         [InlineData(ENUM_RULE_TYPE.Reverse, 0.2, false, ENUM_LAST_OP.LAST_OP_REVERSE)]
         public void RuleTriggersInItsCellAndExecutes(ENUM_RULE_TYPE type, double lots, bool isBuy, ENUM_LAST_OP lastOperation)
         {

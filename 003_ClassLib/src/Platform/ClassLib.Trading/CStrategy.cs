@@ -409,6 +409,27 @@ namespace ClassLib.Trading
                 }
                 break;
 
+            case ENUM_RULE_TYPE.Equal:
+                {
+                    try
+                    {
+                        if (null != trade && trade.Profit > 0)
+                        {
+                            content.LastOperation = ENUM_LAST_OP.LAST_OP_X;
+                            result = CTrade.ClosePosition(pair, 100);           // close the position when it is in profit
+                            message = string.Format("#{0} closed.", trade.Ticket);
+                        }
+                        else
+                            message = "not in profit: position kept.";
+                    }
+                    catch (Exception e)
+                    {
+                        result = false;
+                        message = e.Message;
+                    }
+                }
+                break;
+
             case ENUM_RULE_TYPE.Half:
                 {
                     content.LastOperation = ENUM_LAST_OP.LAST_OP_CLOSE_HALF;
