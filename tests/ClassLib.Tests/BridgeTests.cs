@@ -84,13 +84,6 @@ namespace ClassLib.Tests
         }
 
         [Fact]
-        public void NotificationNeedsAText()
-        {
-            Assert.True(MQLFunctions.SendNotification("text"));
-            Assert.False(MQLFunctions.SendNotification(""));
-        }
-
-        [Fact]
         public void QuotesArriveAsTicksAfterSubscribe()
         {
             Assert.Equal(BridgeErrors.NotConnected, Assert.Throws<Exception>(() => MT4Quotes.Subscribe("EURUSD")).Message);

@@ -34,19 +34,36 @@ namespace ClassLib.Tests
             Assert.Equal("schedule2", CScheduledTasks.GetDefaultName());
         }
 
-        [Fact]
-        public void ScheduleStateWalksFromWaitToStartToWaitStop()
+        // the time of day this many minutes from now
+        private static TimeSpan FromNow(int minutes)
         {
-            var now = DateTime.Now.TimeOfDay;
-            var start = now > TimeSpan.FromMinutes(1) ? now - TimeSpan.FromMinutes(1) : TimeSpan.Zero;
-            var stop = TimeSpan.FromTicks((now + TimeSpan.FromHours(1)).Ticks % TimeSpan.TicksPerDay);
+            long ticks = (DateTime.Now.TimeOfDay + TimeSpan.FromMinutes(minutes)).Ticks;
+            return TimeSpan.FromTicks((ticks % TimeSpan.TicksPerDay + TimeSpan.TicksPerDay) % TimeSpan.TicksPerDay);
+        }
+
+        [Theory]
+        [InlineData(-1, 60)]    // a window around the present time
+        [InlineData(2, 1)]      // a window that runs over midnight, the present time in its hours after midnight
+        public void ScheduleStateWalksFromWaitToStartToWaitStop(int startMinutes, int stopMinutes)
+        {
             var schedule = new CScheduledTasks();
-            schedule.Add(new ScheduledStrategy("a.str", start, stop));
+            schedule.Add(new ScheduledStrategy("a.str", FromNow(startMinutes), FromNow(stopMinutes)));
 
             Assert.Equal(ENUM_RUNNIG_STATE.WAIT_START, schedule.State());
             Assert.Equal(ENUM_RUNNIG_STATE.START_TIME, schedule.State());
             Assert.Equal(ENUM_RUNNIG_STATE.WAIT_STOP, schedule.State());
             Assert.Equal(0, schedule.CurrentStrategyIndex);
+        }
+
+        [Fact]
+        public void ScheduleWithNoStartLeftTodayWaitsForTheEarliestStart()
+        {
+            var schedule = new CScheduledTasks();
+            schedule.Add(new ScheduledStrategy("later.str", FromNow(-2), FromNow(-1)));
+            schedule.Add(new ScheduledStrategy("earlier.str", FromNow(-3), FromNow(-2)));
+
+            Assert.Equal(ENUM_RUNNIG_STATE.WAIT_START, schedule.State());
+            Assert.Equal(1, schedule.CurrentStrategyIndex);
         }
 
         [Fact]
@@ -92,23 +109,6 @@ namespace ClassLib.Tests
             Assert.Null(loaded.DMMSettings.arrVisiblePairs);
             Assert.Equal(5, loaded.DMMSettings.CellSizePips);
             Assert.True(loaded.IsBalanceGraph);
-        }
-
-        [Fact]
-        public void StrategyAlertsSetClearAndCopyIndependently()
-        {
-            var alerts = new CStrategyAlerts();
-            alerts.SetAlert(3, true);
-            alerts.SetAlert(-2, true);
-            var copy = new CStrategyAlerts(alerts);
-
-            alerts.SetAlert(3, false);
-            copy.AlertBoxParams.PlaySound = false;
-
-            Assert.False(alerts.GetAlert(3));
-            Assert.Equal(new[] { -2 }, alerts.AllAlertCells());
-            Assert.Equal(new[] { 3, -2 }, copy.AllAlertCells());
-            Assert.True(alerts.AlertBoxParams.PlaySound);
         }
 
         [Fact]

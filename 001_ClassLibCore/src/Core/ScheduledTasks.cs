@@ -73,7 +73,7 @@ namespace ClassLib.Core
                 if (tStop < tStart)
                     tStop += 24 * 3600;
 
-                if ((tStart < tStop && tStart <= t && t < tStop) || (tStart > tStop && t < tStop))
+                if ((tStart < tStop && tStart <= t && t < tStop) || (t + 24 * 3600 < tStop))  // or after midnight in an overnight window
                     findByStart = i;
                 if (t < tStart && (TSbyStop > tStart))
                 {
@@ -84,8 +84,15 @@ namespace ClassLib.Core
 
             if (findByStop == -1)
             {
-                findByStop = 0;
-                TSbyStop = TimeSpanToSeconds(m_innerCollection[0].StartTimeSpan);
+                // no start left today: the earliest one, tomorrow
+                for (int i = 0; i < m_innerCollection.Count; i++)
+                {
+                    if (TimeSpanToSeconds(m_innerCollection[i].StartTimeSpan) < TSbyStop)
+                    {
+                        findByStop = i;
+                        TSbyStop = TimeSpanToSeconds(m_innerCollection[i].StartTimeSpan);
+                    }
+                }
             }
 
             switch (m_state)

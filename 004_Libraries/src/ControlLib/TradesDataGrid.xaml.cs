@@ -10,7 +10,7 @@ using ClassLib.Trading;
 namespace ControlLib
 {
 	/// <summary>
-	/// The open-trades list (Trades tab). Its row menu closes a trade or its whole position.
+	/// The open-trades list (Trades tab). Its row menu closes a trade.
 	/// </summary>
 	public partial class TradesDataGrid : UserControl
 	{
@@ -145,19 +145,12 @@ namespace ControlLib
 
 			TradesDG.SelectedItem = m_menuRow;
 			CloseTradeMI.Header = string.Format("Close Trade #{0}", m_menuRow.Ticket);
-			ClosePositionMI.Header = string.Format("Close {0} Position", m_menuRow.Symbol);
 		}
 
 		private void CloseTrade_Click(object sender, RoutedEventArgs e)
 		{
 			if (m_menuRow != null && OnContextMenu != null)
 				OnContextMenu(ENUM_ACTION_CODE.CLOSE_TRADE, m_menuRow.Ticket, m_menuRow.Symbol, null);
-		}
-
-		private void ClosePosition_Click(object sender, RoutedEventArgs e)
-		{
-			if (m_menuRow != null && OnContextMenu != null)
-				OnContextMenu(ENUM_ACTION_CODE.CLOSE_POSITION, 0, m_menuRow.Symbol, null);
 		}
 
 		#endregion Context menu

@@ -1142,10 +1142,9 @@ namespace ControlLib
 
             m_canvas.Children.Remove(line);
 
-            if (m_isBalanceGraph)
-                m_listEquityAlerts.Remove(line);
-            else
-                m_listPercentageAlerts.Remove(line);
+            // from whichever list holds it: equity lines also fire while percentage is shown
+            m_listEquityAlerts?.Remove(line);
+            m_listPercentageAlerts?.Remove(line);
         }
 
         protected void UpdateEquityAlertValue(double equity)
