@@ -410,25 +410,12 @@ namespace ClassLib.Trading
                 break;
 
             case ENUM_RULE_TYPE.Equal:
+                if (null == trade || trade.Profit <= 0)
                 {
-                    try
-                    {
-                        if (null != trade && trade.Profit > 0)
-                        {
-                            content.LastOperation = ENUM_LAST_OP.LAST_OP_X;
-                            result = CTrade.ClosePosition(pair, 100);           // close the position when it is in profit
-                            message = string.Format("#{0} closed.", trade.Ticket);
-                        }
-                        else
-                            message = "not in profit: position kept.";
-                    }
-                    catch (Exception e)
-                    {
-                        result = false;
-                        message = e.Message;
-                    }
+                    message = "not in profit: position kept.";
+                    break;
                 }
-                break;
+                goto case ENUM_RULE_TYPE.Close;                             // in profit: close the position
 
             case ENUM_RULE_TYPE.Half:
                 {
