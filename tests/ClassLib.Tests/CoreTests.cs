@@ -76,6 +76,8 @@ namespace ClassLib.Tests
 
             Assert.Empty(schedule);
             Assert.Equal(ENUM_RUNNIG_STATE.UNKNOWN, schedule.State());
+            Assert.False(schedule.Load(file));          // loaded again into the same schedule
+            Assert.Empty(schedule);
         }
 
         [Fact]

@@ -159,7 +159,9 @@ namespace ClassLib.Core
             }
             catch
             {
-                m_innerCollection = null;
+                if (sr != null)
+                    sr.Close();
+                m_innerCollection = new List<ScheduledStrategy>();
                 FileName = null;
                 return false;
             }
