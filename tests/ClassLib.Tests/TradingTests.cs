@@ -198,6 +198,9 @@ namespace ClassLib.Tests
         [Fact]
         public void SpreadAboveTheMaximumHoldsOpeningRulesUntilThePendingTaskRunsThem()
         {
+            new Action(() => new CPendingTasks())();    // an instance collected does not take the static tasks with it
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             CTrade.OpenTrade("EURUSD", CTrade.OP_BUY, 0.1);
             var row = NewPositionRow("EURUSD", new CRule(ENUM_RULE_TYPE.Double, 3));
             m_terminal.SetSpread("EURUSD", 30);
@@ -333,10 +336,32 @@ namespace ClassLib.Tests
             Assert.Equal(1000, saved.DicPairPLcents["EURUSD"]);
             Assert.Equal(1, saved.ReturnOnInvestment, 6);
             Assert.Equal(new[] { "10\tX " }, saved.ArrStrategyRules);
+            Assert.Equal(DateTimeKind.Utc, saved.StartTimeUTC.Kind);
 
             Assert.True(reloaded.Remove(saved.ID));
             Assert.True(new CStrategyStatsCollection().Load());
             Assert.Empty(new CStrategyStatsCollection().Get() ?? new CStrategyStats[0]);
+            string file = m_appData.Folder + "StrategyStats.xml";
+            File.WriteAllText(file, "<ArrayOfCStrategyStats><CStrategyStats>");     // recordings that cannot be read
+            Assert.False(collection.Add(stats));
+            Assert.Equal("<ArrayOfCStrategyStats><CStrategyStats>", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void TradesOfOneSymbolNetIntoOnePositionWithItsPipsAndOpenPrice()
+        {
+            var first = CTrade.OpenTrade("EURUSD", CTrade.OP_BUY, 0.1);
+            CTrade.OpenTrade("EURUSD", CTrade.OP_BUY, 0.1);
+            m_terminal.SetPrice("EURUSD", EURUSD_BID + 0.0012);        // 11 pips above the ask paid
+            var trades = new CTradeCollection();
+            trades.GetActiveTrades();
+            var positions = new CPosCollection();
+
+            positions.Update(trades);
+
+            Assert.Equal(0.2, positions[0].Lots, 6);
+            Assert.Equal(11, positions[0].ProfitPips, 4);
+            Assert.Equal(first.OpenPrice, positions[0].OpenPrice, 5);
         }
 
         [Fact]
@@ -344,6 +369,7 @@ namespace ClassLib.Tests
         {
             CTrade.OpenTrade("EURUSD", CTrade.OP_BUY, 0.1);
             CTrade.OpenTrade("USDJPY", CTrade.OP_SELL, 0.2);
+            m_terminal.SetPrice("EURUSD", EURUSD_BID + 0.0030);        // the buy in profit
             var trades = new CTradeCollection();
             trades.GetActiveTrades();
             var positions = trades.GetPosCollection();
@@ -353,6 +379,7 @@ namespace ClassLib.Tests
             Assert.Equal(0.1, stats.Single(s => s.Currency == "EUR").LotsInBase, 6);
             Assert.Equal(-0.3, stats.Single(s => s.Currency == "USD").LotsInBase, 6);
             Assert.Equal(0.2, stats.Single(s => s.Currency == "JPY").LotsInBase, 6);
+            Assert.True(stats.Single(s => s.Currency == "EUR").PL > 0);
         }
     }
 }

@@ -121,8 +121,8 @@ namespace ClassLib.Trading
                 if( idxBase >= 0 && idxQuoted >= 0 )
                 {
                     double temp = pos.ProfitPips * arrStats[idxQuoted].CurrencyCost;
-                    arrStats[idxBase].PL += pos.IsBuy ? -temp : temp;
-                    arrStats[idxQuoted].PL += pos.IsBuy ? temp : -temp;
+                    arrStats[idxBase].PL += pos.IsBuy ? temp : -temp;
+                    arrStats[idxQuoted].PL += pos.IsBuy ? -temp : temp;
                     cycleProfit += Math.Abs( temp );
                 }
             }
@@ -187,7 +187,7 @@ namespace ClassLib.Trading
             if( pair != null )
             {
                 baseCurr = pair.Substring( 0, 3 );
-                quoteCurr = pair.Substring( pair.Length - 3 );
+                quoteCurr = pair.Length >= 6 ? pair.Substring( 3, 3 ) : pair.Substring( pair.Length - 3 );
             }
         }
     }

@@ -270,7 +270,7 @@ namespace ClassLib.Trading
 
             IsSet = content.IsSet;
             Rules = ( content.Rules == null ) ? new List<CRule>() : new List<CRule>( content.Rules.ToArray() );
-            m_strategyRules = content.m_strategyRules;
+            m_strategyRules = ( content.m_strategyRules == null ) ? null : content.m_strategyRules.Select( rule => new CRule( rule ) ).ToArray();
             // position related data
             m_averagePrice = content.m_averagePrice;
             m_positionLots = content.m_positionLots;
@@ -400,7 +400,7 @@ namespace ClassLib.Trading
             {
                 return true;
             }
-            if( RowAlerts.AllBlinkAlerts().Length != alerts.AllBlinkAlerts().Length )
+            if( !RowAlerts.AllBlinkAlerts().SequenceEqual( alerts.AllBlinkAlerts() ) )
             {
                 return true;
             }

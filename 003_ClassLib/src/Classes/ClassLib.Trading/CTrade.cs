@@ -486,12 +486,12 @@ namespace ClassLib.Trading
 
         public override bool Equals(object obj)
         {
-            return base.Equals(obj);
+            return obj is CTrade && Equals((CTrade)obj);
         }
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Ticket;
         }
 
         protected static bool IsCriticalError(int error)

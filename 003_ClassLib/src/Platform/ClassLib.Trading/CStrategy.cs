@@ -292,21 +292,25 @@ namespace ClassLib.Trading
         //
         // Save rule defintion  to file
         //
-        public void Save(string fileName)
+        public bool Save(string fileName)
         {
             var strategyParams = new SStrategyParams(this);
+            StreamWriter writer = null;
             try
             {
-                StreamWriter writer = new StreamWriter(fileName);
+                writer = new StreamWriter(fileName);
                 XmlSerializer serializer = new XmlSerializer(typeof(SStrategyParams));
                 serializer.Serialize(writer, strategyParams);
                 writer.Close();
             }
             catch
             {
-                // ignore errors
+                if (writer != null)
+                    writer.Close();
+                return false;
             }
             FileName = fileName;
+            return true;
         }
 
         //
@@ -316,16 +320,19 @@ namespace ClassLib.Trading
         {
             DMMStrategy strategy = null;
             object obj = null;
+            StreamReader reader = null;
 
             XmlSerializer serializer = new XmlSerializer(typeof(SStrategyParams));
             try
             {
-                StreamReader reader = new StreamReader(fileName);
+                reader = new StreamReader(fileName);
                 obj = serializer.Deserialize(reader);
                 reader.Close();
             }
             catch
             {
+                if (reader != null)
+                    reader.Close();
                 return null;
             }
 
@@ -399,7 +406,7 @@ namespace ClassLib.Trading
                     try
                     {
                         result = CTrade.ClosePosition(pair, 100);           // close earlier opened position
-                        message = string.Format("#{0} closed.", trade.Ticket);
+                        message = null == trade ? "no position." : string.Format("#{0} closed.", trade.Ticket);
                     }
                     catch (Exception e)
                     {
@@ -427,7 +434,7 @@ namespace ClassLib.Trading
                         {
                             content.LastOperation = ENUM_LAST_OP.LAST_OP_X;
                         }
-                        message = string.Format("#{0} closed {1}", trade.Ticket, ENUM_LAST_OP.LAST_OP_CLOSE_HALF == content.LastOperation ? "partially" : "");
+                        message = null == trade ? "no position." : string.Format("#{0} closed {1}", trade.Ticket, ENUM_LAST_OP.LAST_OP_CLOSE_HALF == content.LastOperation ? "partially" : "");
                     }
                     catch (Exception e)
                     {
@@ -736,7 +743,7 @@ namespace ClassLib.Trading
 
             var equity = balance + pl;
             var diff = equity - baseBalance;
-            var restriction_value = 100.0 * diff / equity;
+            var restriction_value = 100.0 * diff / baseBalance;
 
             if (0 != strategy.CloseByPLMoreThan && restriction_value >= strategy.CloseByPLMoreThan)
             {

@@ -902,7 +902,8 @@ namespace MT4_CalroLin
 						cntxParam.AccountID = m_account.AccountNumber.ToString();
 						cntxParam.WorkspaceName = null;
 
-						RecordingsCntrl.StrategyStatsCollection.Add(cntxParam);
+						if (!RecordingsCntrl.StrategyStatsCollection.Add(cntxParam))
+							WriteToActivity("Strategy statistics could not be saved");
 						RecordingsCntrl.Update();
 					}
 					break;

@@ -28,26 +28,21 @@ namespace ClassLib.Trading {
 
         private static List<CTask> m_listTasks = new List<CTask>();
         private static CExecutor m_executor = new CExecutor();
+        private static readonly object m_lock = new object();
         public CPendingTasks() {
 
         }
-        ~CPendingTasks() {
-            for (int i = 0; i < m_listTasks.Count; i++) {
-                m_listTasks[i].Rule = null;
-                m_listTasks[i] = null;
-            }
-            m_listTasks.Clear();
-            m_listTasks = null;
-        }
 
         public static bool Exists(string symbol) {
-            return m_listTasks.Exists(x => { return symbol.Equals(x.Content.Pair); } );
+            lock (m_lock)
+                return m_listTasks.Exists(x => { return symbol.Equals(x.Content.Pair); } );
         }
 
         public static void Add(double strategyMaximalSpread, double strategyMaxPipValue,
             DMMRowContent content, CRule rule) {
 
-            m_listTasks.Add(new CTask(strategyMaximalSpread, strategyMaxPipValue, content, rule));
+            lock (m_lock)
+                m_listTasks.Add(new CTask(strategyMaximalSpread, strategyMaxPipValue, content, rule));
         }
 
         // runs the first pending task whose timer has expired
@@ -58,7 +53,7 @@ namespace ClassLib.Trading {
                 return false;
             }
 
-            lock (new object()) {
+            lock (m_lock) {
                 for (int i = m_listTasks.Count - 1; i >= 0; i--) {
                     if (DateTime.Now < m_listTasks[i].NextRunTime) {
                         continue;

@@ -79,7 +79,7 @@ namespace ClassLib.Trading
                 ClosePrice = trade.ClosePrice;
                 Profit += trade.Profit;
                 ProfitPips = Profit2PipProfit(Profit, Lots, trade.Pip);
-                OpenPrice = (OP_BUY == Type) ? ClosePrice + ProfitPips * trade.Pip : ClosePrice - ProfitPips * trade.Pip;
+                OpenPrice = (OP_BUY == Type) ? ClosePrice - ProfitPips * trade.Pip : ClosePrice + ProfitPips * trade.Pip;
             }
             ListTickets.Add(trade.Ticket);
         }
@@ -99,9 +99,8 @@ namespace ClassLib.Trading
                 {
                     double tickValue = MarketInfo(Symbol, MODE_TICKVALUE);
                     double tickSize = MarketInfo(Symbol, MODE_TICKSIZE);
-                    double point = MarketInfo(Symbol, MODE_POINT);
 
-                    result = (tickSize > 0 && pip > 0)? ((tickValue / tickSize) * point * point / pip): 10;
+                    result = (tickSize > 0 && pip > 0)? ((tickValue / tickSize) * pip): 10;
                 }
                 catch
                 {

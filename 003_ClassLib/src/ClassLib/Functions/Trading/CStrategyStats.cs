@@ -22,9 +22,10 @@ namespace ClassLib.Trading
             return (m_listStrategyStats != null) ? m_listStrategyStats.ToArray() : null;
         }
 
-        public void Add(CStrategyStats strategyStats)
+        public bool Add(CStrategyStats strategyStats)
         {
-            this.Load();
+            if (!this.Load() && File.Exists(CAppSettings.AppDataFolder + cnstFileName))
+                return false;       // keep the recordings that could not be read
 
             if (m_listStrategyStats == null)
             {
@@ -35,7 +36,7 @@ namespace ClassLib.Trading
 
             m_listStrategyStats.Add(strategyStats);
 
-            this.Save();
+            return this.Save();
         }
 
         public bool Remove(int id)
@@ -81,6 +82,8 @@ namespace ClassLib.Trading
             }
             catch
             {
+                if (streamReader != null)
+                    streamReader.Close();
                 m_listStrategyStats = null;
                 return false;
             }
@@ -91,17 +94,20 @@ namespace ClassLib.Trading
         protected bool Save()
         {
             FileInfo fileInfo = new FileInfo(CAppSettings.AppDataFolder + cnstFileName);
+            StreamWriter streamWriter = null;
 
             try
             {
                 // Create a new file, to write to it.
-                StreamWriter streamWriter = new StreamWriter(fileInfo.FullName);
+                streamWriter = new StreamWriter(fileInfo.FullName);
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(CStrategyStats[]));
                 xmlSerializer.Serialize(streamWriter, this.Get());
                 streamWriter.Close();
             }
             catch
             {
+                if (streamWriter != null)
+                    streamWriter.Close();
                 return false;
             }
 
@@ -249,7 +255,7 @@ namespace ClassLib.Trading
                               double reward,
                               double balance,
                               int nsfCounter) {
-            StartTimeUTC = DateTime.Now;
+            StartTimeUTC = DateTime.UtcNow;
 
             if(arrStrategyRules == null)
             {
@@ -309,19 +315,19 @@ namespace ClassLib.Trading
                     if (current > high)
                     {
                         high = current;
-                        highTimestamp = DateTime.Now;
+                        highTimestamp = DateTime.UtcNow;
                     }
                     else if (current < low)
                     {
                         low = current;
-                        lowTimestamp = DateTime.Now;
+                        lowTimestamp = DateTime.UtcNow;
                     }
                     average += current;
                     count++;
                 } else
                 {
                     high = low = average = current;
-                    highTimestamp = lowTimestamp = DateTime.Now;
+                    highTimestamp = lowTimestamp = DateTime.UtcNow;
                     count = 1;
                 }
             }
@@ -363,7 +369,7 @@ namespace ClassLib.Trading
             }
 
             ReturnOnInvestment = (InitBalance > 0) ? 100 * (balance / InitBalance - 1.0 ) : 0;
-            StopTimeUTC = DateTime.Now;
+            StopTimeUTC = DateTime.UtcNow;
         }
     }
 }

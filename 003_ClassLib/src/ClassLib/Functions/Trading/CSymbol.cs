@@ -210,7 +210,7 @@ namespace ClassLib.Trading
                 AllSymbolNames(ref arrSymbols, true);
             }
 
-            return Array.Exists(arrSymbols, delegate (string element) { return (0 == String.Compare(element, name, true)); });
+            return arrSymbols != null && Array.Exists(arrSymbols, delegate (string element) { return (0 == String.Compare(element, name, true)); });
         }
 
         public string PriceToString(double price) {
