@@ -126,7 +126,7 @@ namespace ControlLib
 			
 			StreamWriter writer = File.AppendText(fil.FullName);
 
-			writer.WriteLine("----- {0}", DateTime.UtcNow.ToString("MM.dd.yyyy hh:mm:ss"));
+			writer.WriteLine("----- {0}", DateTime.UtcNow.ToString("MM.dd.yyyy HH:mm:ss"));
 			writer.WriteLine("Message: {0}",		ex.Message);
 			writer.WriteLine("Source: {0}",			ex.Source);
 			writer.WriteLine("StackTrace: {0}",		ex.StackTrace);

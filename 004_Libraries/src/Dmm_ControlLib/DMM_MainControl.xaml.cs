@@ -1205,7 +1205,7 @@ namespace ControlLib
         protected void UpdateFloatingPLGauge(ref CAccount account, double initBalance)
         {
             PLGGC.Value = account.Balance > 0 ? ((100 * (account.Equity - account.Balance)) / account.Balance) : 0;
-            EquityPLGGC.Value = initBalance > 0 ? ((100 * (account.Equity - initBalance)) / account.Equity) : 0;
+            EquityPLGGC.Value = initBalance > 0 ? ((100 * (account.Equity - initBalance)) / initBalance) : 0;
         }
 
         /// <summary>
@@ -2177,9 +2177,15 @@ namespace ControlLib
         {
             Thread thrCreate = new Thread( new ThreadStart(CreateTimedOrders));
             thrCreate.Start();
-            m_timedOrdersTimer.Stop();
-            m_timedOrdersTimer.Dispose();
-            m_timedOrdersTimer = null;
+            // the field belongs to the UI thread (UpdateTimedOrdersTimer); release this timer there unless it was replaced
+            this.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (m_timedOrdersTimer != sender)
+                    return;
+                m_timedOrdersTimer.Stop();
+                m_timedOrdersTimer.Dispose();
+                m_timedOrdersTimer = null;
+            }), DispatcherPriority.Normal);
         }
 
         public void CreateTimedOrders()

@@ -310,6 +310,7 @@ namespace ControlLib
                 m_timerUpdate.Stop();
                 m_timerUpdate.Dispose();
                 m_timerUpdate = null;
+                m_atFirstTime = true;   // Loaded again (e.g. tab switch) starts a new timer
             }
         }
 

@@ -353,7 +353,7 @@ namespace ControlLib
                             }
                             else if (rule.IsBlinking)
                             {
-                                imgBlink.Style = rule.IsExecFailed ? (Style)this.FindResource("DMRetryRowFailBlink") : (Style)this.FindResource("DMRetry2xRowBlink");
+                                imgBlink.Style = rule.IsExecFailed ? (Style)this.FindResource("DMRetry2xRowFailBlink") : (Style)this.FindResource("DMRetry2xRowBlink");
                             }
                             break;
 
@@ -632,12 +632,12 @@ namespace ControlLib
         }
 
         /// <summary>
-        /// Assing context menu to central cell.
+        /// Assing context menu to central cell (again when the row gains or loses its pair).
         /// If menu is already assigned - update appropriate items state.
         /// </summary>
         private void UpdateCentralContextMenu()
         {
-            if (centralGRD.ContextMenu == null)
+            if (centralGRD.ContextMenu == null || ((MenuItem)centralGRD.ContextMenu.Items[0]).Name.Equals("open") == string.IsNullOrEmpty(m_currentContent.Pair))
             {
                 ContextMenu cm = new ContextMenu();
 
@@ -743,7 +743,7 @@ namespace ControlLib
         }
 
         /// <summary>
-        /// Assing context menu to cell border
+        /// Assing context menu to cell border (again when the row gains or loses its pair)
         /// </summary>
         /// <param name="isLoss">Loss cell = true, false - Profit cell</param>
         /// <param name="cellNum">Cell number starts with 1</param>
@@ -751,7 +751,7 @@ namespace ControlLib
         {
             string cellCodeName = string.Format("{0}{1}PNL", isLoss ? "Lost" : "Profit", cellNum);
             object maybe = this.FindName(cellCodeName);
-            if (maybe == null || !(maybe is Border) || ((Border)maybe).ContextMenu != null)
+            if (maybe == null || !(maybe is Border) || ((Border)maybe).ContextMenu != null && ((MenuItem)((Border)maybe).ContextMenu.Items[2]).Name.Equals("beMenuItem") != string.IsNullOrEmpty(m_currentContent.Pair))
             {
                 return;
             }
@@ -890,6 +890,7 @@ namespace ControlLib
             cm.AddHandler(MenuItem.ClickEvent, new RoutedEventHandler(OnContextMenuClick));
 
             cell.ContextMenu = cm;
+            cell.RemoveHandler(Border.ContextMenuOpeningEvent, new RoutedEventHandler(OnCellContextMenuOpening));
             cell.AddHandler(Border.ContextMenuOpeningEvent, new RoutedEventHandler(OnCellContextMenuOpening));
         }
 

@@ -184,11 +184,11 @@ namespace ControlLib
 			{
 				if (m_inPipValueSize)
 				{
-					LotsCB_ValueChanged(null, null);
+					PipValueNumUpDown_ValueChanged(null, null);
 				}
 				else
 				{
-					PipValueNumUpDown_ValueChanged(null, null);
+					LotsCB_ValueChanged(null, null);
 				}
 				UpdateMarginValues();
 			}
@@ -476,6 +476,7 @@ namespace ControlLib
 
 		private void UpdateMarginValues()
 		{
+			if (m_symbol == null) { return; }
 			double pipValue = m_symbol.PipValue * lotsCB.Value;
 			PipValueTXB.Text = m_symbol.PipValue.ToString("### ##0.00") + " " + m_accountCurrency;
 			TradeValueTXB.Text = pipValue.ToString("### ##0.00") + " " + m_accountCurrency;
@@ -492,14 +493,14 @@ namespace ControlLib
 		public double RiskToPips(double risk, double lots, double balance)
 		{
 			double pips = 0.0;
-			double pvalue = m_symbol.PipValue;
+			double pvalue = m_symbol != null ? m_symbol.PipValue : 0.0;
 			if (pvalue > 0.0 && lots > 0.0) { pips = (balance * 0.01 * risk) / (pvalue * lots); }
 			return pips;
 		}
 		public double PipsToRisk(double pips, double lots, double balance)
 		{
 			double risk = 0.0;
-			double pvalue = m_symbol.PipValue;
+			double pvalue = m_symbol != null ? m_symbol.PipValue : 0.0;
 			if (balance > 0.0) { risk = (100.0 * pips * pvalue * lots) / balance; }
 			return risk;
 		}

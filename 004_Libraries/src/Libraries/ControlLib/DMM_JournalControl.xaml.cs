@@ -54,9 +54,9 @@ namespace ControlLib
             }
             catch
             {
-                mess = string.Format(" *** Write() format exception: {0}, {1}; ", format == null ? "" : format, args.Length);
-                foreach(var obj in args)
-                    mess += obj.ToString() + "; ";
+                mess = string.Format(" *** Write() format exception: {0}, {1}; ", format == null ? "" : format, args == null ? 0 : args.Length);
+                foreach(var obj in args ?? new object[0])
+                    mess += obj + "; ";
             }
             var row = new JournalRow()
             {
@@ -68,6 +68,7 @@ namespace ControlLib
             try
             {
                 JournalDG.Items.Insert(0, row);
+                ReduceRows();
             }
             catch { }
             // To file

@@ -80,7 +80,7 @@ namespace ControlLib
 		{
 			get
 			{
-				DateTime dTime = autoDatePicker.SelectedDate.Value.Date;
+				DateTime dTime = autoDatePicker.SelectedDate.GetValueOrDefault().Date;
 				return dTime.Add(autoTimePicker.SelectedTime);
 			}
 		}
@@ -89,7 +89,7 @@ namespace ControlLib
 		{
 			get
 			{
-				DateTime dTime = autoCloseDatePicker.SelectedDate.Value.Date;
+				DateTime dTime = autoCloseDatePicker.SelectedDate.GetValueOrDefault().Date;
 				return dTime.Add(autoCloseTimePicker.SelectedTime);
 			}
 		}

@@ -96,7 +96,7 @@ namespace ControlLib
 
         protected static int GetRestart(NumericUpDown timesNum, RadioButton sameDirRB)
         {
-            int times = Math.Abs((int)timesNum.Value);
+            int times = Math.Abs((int)Math.Round(timesNum.Value, MidpointRounding.AwayFromZero)); // as the box shows it
             return sameDirRB.IsChecked.Value ? times : -times;
         }
 

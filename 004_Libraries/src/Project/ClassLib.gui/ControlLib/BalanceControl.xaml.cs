@@ -24,9 +24,15 @@ namespace ControlLib
         {
             m_profit = 0;
             m_balance = 0;
+            m_marginUsed = 0;
+            m_marginAvaliable = 0;
             m_accountCurrency = string.Empty;
             BalanceTB.Text = string.Empty;
             AccCurrencyTB.Text = string.Empty;
+            ProfitTB.Text = string.Empty;
+            EquityTB.Text = string.Empty;
+            marginUsedTB.Text = string.Empty;
+            marginAvilTB.Text = string.Empty;
         }
 
         //! Update UI

@@ -93,6 +93,8 @@ namespace ControlLib
 			};
 
 			InitControls(strategyStats);
+
+			m_strategyStats = strategyStats;
 		}
 
 		#endregion Constructor(s)
@@ -273,6 +275,8 @@ namespace ControlLib
 
 		private String GetDefaultFilename()
 		{
+			if (null == m_strategyStats) return String.Empty;
+
 			return String.Format("{0}.{1:0000}{2:00}{3:00}.{4}", m_strategyStats.ID, m_strategyStats.StartTimeUTC.Year, m_strategyStats.StartTimeUTC.Month, m_strategyStats.StartTimeUTC.Day, EXPORT_DEFAULT_EXT);
 		}
 
