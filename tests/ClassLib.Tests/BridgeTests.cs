@@ -28,6 +28,7 @@ namespace ClassLib.Tests
         public void BridgeAnswersTheAccountAndReportsLostAndRestoredConnection()
         {
             Assert.Equal("MT4Terminal-Demo", MQLFunctions.AccountInfoString(ENUM_ACCOUNT_INFO_STRING.ACCOUNT_SERVER));
+            new MTClientPipe("mt4em-other");        // a client for another pipe leaves the bridge's own pipe alone
             var account = MQLFunctions.AccountGet();
             Assert.Equal(10000, account.Balance);
             Assert.Equal(account.Balance, account.Equity);

@@ -13,7 +13,7 @@ namespace ClassLib.MT4Bridge.QuotesGrabber
 
         public override string ToString()
         {
-            return symbol + " " + bid.ToString("F5") + "/" + ask.ToString("F5") + " (" + date.ToString("hh:mm:ss") + ")";
+            return symbol + " " + bid.ToString("F5") + "/" + ask.ToString("F5") + " (" + date.ToString("HH:mm:ss") + ")";
         }
     }
 
@@ -100,7 +100,7 @@ namespace ClassLib.MT4Bridge.QuotesGrabber
                     symbol = parts[0],
                     bid = double.Parse(parts[3], System.Globalization.CultureInfo.GetCultureInfo("en-US")),
                     ask = double.Parse(parts[4], System.Globalization.CultureInfo.GetCultureInfo("en-US")),
-                    date = DateTime.Parse(parts[1] + " " + parts[2]),
+                    date = DateTime.Parse(parts[1] + " " + parts[2], System.Globalization.CultureInfo.GetCultureInfo("en-US")),
                 };
             }
             catch (Exception ex)

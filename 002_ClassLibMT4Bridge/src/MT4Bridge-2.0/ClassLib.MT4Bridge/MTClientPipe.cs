@@ -14,8 +14,8 @@ namespace ClassLib.MT4Bridge
         private static readonly int Timeout = 500;
         private static Mutex s_mutex = new Mutex();
         private static bool s_connectionLostFired = false;
-        private static string server;
-        private static string pipeName;
+        private string server;
+        private string pipeName;
 
         public static event ConnectionLostHandler OnConnectionLost;
         public static event ConnectionRestoredHandler OnConnectionRestored;
@@ -73,6 +73,7 @@ namespace ClassLib.MT4Bridge
                     catch (Exception ex)
                     {
                         WriteToLog("MTClientPipe.Exchange(): Write/Read failed: {0}", ex.ToString());
+                        pipeClient.Close();
                         s_mutex.ReleaseMutex();
                         throw new Exception(BridgeErrors.CommunicationError);
                     }

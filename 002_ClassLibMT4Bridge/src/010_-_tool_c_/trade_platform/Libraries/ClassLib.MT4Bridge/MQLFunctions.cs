@@ -1053,7 +1053,7 @@ namespace ClassLib.MT4Bridge
         /// <returns></returns>
         public static double iAO(string symbol, ENUM_TIMEFRAMES timeframe, int shift)
         {
-            return iAC(symbol, (int)timeframe, shift);
+            return iAO(symbol, (int)timeframe, shift);
         }
         /// <summary>
         /// Вычисляет значение индикатора αAwesome Oscillator
@@ -2138,6 +2138,8 @@ namespace ClassLib.MT4Bridge
             if (s.Length > 0)
             {
                 string[] d = s.Split(Delimiter);
+                if (d.Length > arr.Length)
+                    Array.Resize(ref arr, d.Length);
                 int st;
                 foreach (string green_char in d)
                 {
