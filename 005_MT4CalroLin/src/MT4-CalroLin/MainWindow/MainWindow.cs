@@ -246,7 +246,7 @@ namespace MT4_CalroLin
 			try
 			{
 				closed = CTrade.CloseTrade(ticket, 0);  // 0 slippage means MT4 Bridge will compute needed slippage
-				if (activityMessage != null)
+				if (closed && activityMessage != null)
 				{
 					WriteToActivity(activityMessage);
 				}
