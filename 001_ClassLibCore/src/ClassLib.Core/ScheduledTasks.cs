@@ -62,9 +62,9 @@ namespace ClassLib.Core
 
             DateTime now = DateTime.Now;
             int t = (((now.Hour * 60) + now.Minute) * 60) + now.Second;
-            int findByStart = -1;
-            int findByStop = -1;
-            int TSbyStop = int.MaxValue;
+            int runningIndex = -1;
+            int nextIndex = -1;
+            int nextStart = int.MaxValue;
 
             for (int i = 0; i < m_innerCollection.Count; i++)
             {
@@ -74,23 +74,23 @@ namespace ClassLib.Core
                     tStop += 24 * 3600;
 
                 if ((tStart < tStop && tStart <= t && t < tStop) || (t + 24 * 3600 < tStop))  // or after midnight in an overnight window
-                    findByStart = i;
-                if (t < tStart && (TSbyStop > tStart))
+                    runningIndex = i;
+                if (t < tStart && (nextStart > tStart))
                 {
-                    findByStop = i;
-                    TSbyStop = tStart;
+                    nextIndex = i;
+                    nextStart = tStart;
                 }
             }
 
-            if (findByStop == -1)
+            if (nextIndex == -1)
             {
                 // no start left today: the earliest one, tomorrow
                 for (int i = 0; i < m_innerCollection.Count; i++)
                 {
-                    if (TimeSpanToSeconds(m_innerCollection[i].StartTimeSpan) < TSbyStop)
+                    if (TimeSpanToSeconds(m_innerCollection[i].StartTimeSpan) < nextStart)
                     {
-                        findByStop = i;
-                        TSbyStop = TimeSpanToSeconds(m_innerCollection[i].StartTimeSpan);
+                        nextIndex = i;
+                        nextStart = TimeSpanToSeconds(m_innerCollection[i].StartTimeSpan);
                     }
                 }
             }
@@ -100,17 +100,17 @@ namespace ClassLib.Core
                 case ENUM_RUNNIG_STATE.UNKNOWN:
                 case ENUM_RUNNIG_STATE.STOP_TIME:
                     m_state = ENUM_RUNNIG_STATE.WAIT_START;
-                    CurrentStrategyIndex = findByStop;
+                    CurrentStrategyIndex = nextIndex;
                     break;
                 case ENUM_RUNNIG_STATE.WAIT_START:
-                    if (findByStart == CurrentStrategyIndex)
+                    if (runningIndex == CurrentStrategyIndex)
                         m_state = ENUM_RUNNIG_STATE.START_TIME;
                     break;
                 case ENUM_RUNNIG_STATE.START_TIME:
                     m_state = ENUM_RUNNIG_STATE.WAIT_STOP;
                     break;
                 case ENUM_RUNNIG_STATE.WAIT_STOP:
-                    if (findByStart == -1)
+                    if (runningIndex == -1)
                         m_state = ENUM_RUNNIG_STATE.STOP_TIME;
                     break;
             }
@@ -261,12 +261,12 @@ namespace ClassLib.Core
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return m_innerCollection.GetEnumerator() as IEnumerator;
+            return m_innerCollection.GetEnumerator();
         }
 
         IEnumerator<ScheduledStrategy> IEnumerable<ScheduledStrategy>.GetEnumerator()
         {
-            return m_innerCollection.GetEnumerator() as IEnumerator<ScheduledStrategy>;
+            return m_innerCollection.GetEnumerator();
         }
 
         #endregion
