@@ -245,7 +245,7 @@ namespace MT4_CalroLin
 			bool closed = true;
 			try
 			{
-				closed = CTrade.CloseTrade(ticket, 0);  // 0 slippage means MT4 Bridge will compute needed slippage
+				closed = CTrade.CloseTrade(ticket, 0);  // 0 lots closes the whole trade
 				if (closed && activityMessage != null)
 				{
 					WriteToActivity(activityMessage);
@@ -459,7 +459,7 @@ namespace MT4_CalroLin
 		protected override void OnClosed(EventArgs e)
 		{
 			// CM callback comes across thread so we must wait here and dispose resourcess
-			// otherwise Journal.dll will leak MutexAce object
+			// otherwise ClassLib.Trading.dll will leak its Mutex object
 			CTrade.s_mutex.Dispose();
 			CTrade.s_mutex = null;
 			base.OnClosed(e);
@@ -654,8 +654,7 @@ namespace MT4_CalroLin
 		{
 			try
 			{
-				RoutedCommand cmd = null;
-				cmd = new RoutedCommand();
+				RoutedCommand cmd = new RoutedCommand();
 				cmd.InputGestures.Add(new KeyGesture(Key.B, ModifierKeys.Alt));
 				CommandBindings.Add(new CommandBinding(cmd, new ExecutedRoutedEventHandler(BalanceGraph_Click)));
 				cmd = new RoutedCommand();
@@ -734,8 +733,8 @@ namespace MT4_CalroLin
 		{
 			var openScheduledFileDialog = new OpenFileDialog();
 			openScheduledFileDialog.InitialDirectory = CScheduledTasks.GetDefaultDirectory();
-			openScheduledFileDialog.DefaultExt = ".sch";
-			openScheduledFileDialog.Filter = string.Format("Scheduled Strategies ({0})|*{0}", ".sch");
+			openScheduledFileDialog.DefaultExt = CScheduledTasks.DEFAULT_EXT;
+			openScheduledFileDialog.Filter = string.Format("Scheduled Strategies ({0})|*{0}", CScheduledTasks.DEFAULT_EXT);
 			openScheduledFileDialog.FileName = null;
 			// Show open file dialog box and load local settings file
 			bool ok = (bool)openScheduledFileDialog.ShowDialog();
@@ -752,8 +751,8 @@ namespace MT4_CalroLin
 		{
 			var openScheduledFileDialog = new OpenFileDialog();
 			openScheduledFileDialog.InitialDirectory = CScheduledTasks.GetDefaultDirectory();
-			openScheduledFileDialog.DefaultExt = ".sch";
-			openScheduledFileDialog.Filter = string.Format("Scheduled Strategies ({0})|*{0}", ".sch");
+			openScheduledFileDialog.DefaultExt = CScheduledTasks.DEFAULT_EXT;
+			openScheduledFileDialog.Filter = string.Format("Scheduled Strategies ({0})|*{0}", CScheduledTasks.DEFAULT_EXT);
 			openScheduledFileDialog.FileName = null;
 			// Show open file dialog box and load local settings file
 			bool ok = (bool)openScheduledFileDialog.ShowDialog();
