@@ -23,7 +23,7 @@ namespace ClassLib.MT4Bridge
         /// <summary>
         /// Количество 100-наносекундных интервалов в секунде
         /// </summary>
-        private static readonly long TicksPerSecond = 10000000;
+        private static readonly long TicksPerSecond = TimeSpan.TicksPerSecond;
         /// <summary>
         /// Разделитель для вывода и для передачи в массивы
         /// </summary>
@@ -1901,8 +1901,7 @@ namespace ClassLib.MT4Bridge
             s += Serialize(lots);
             s += Serialize(magic);
             s += Serialize(comment);
-            var hz = thePipe.Exchange(s);
-            return DeSerializeTRADE(hz);
+            return DeSerializeTRADE(thePipe.Exchange(s));
         }
         /// <summary>
         /// Закрыть позициию по рыночной цене
@@ -2141,9 +2140,9 @@ namespace ClassLib.MT4Bridge
                 if (d.Length > arr.Length)
                     Array.Resize(ref arr, d.Length);
                 int st;
-                foreach (string green_char in d)
+                foreach (string token in d)
                 {
-                    if (int.TryParse(green_char, out st))
+                    if (int.TryParse(token, out st))
                     {
                         arr[i++] = st;
                     }
@@ -2210,20 +2209,20 @@ namespace ClassLib.MT4Bridge
         static SYMBOL DeSerializeSYMBOL(string s)
         {
             CheckForEmpty(s);
-            SYMBOL acc = new SYMBOL();
-            acc.Initialize();
+            SYMBOL sym = new SYMBOL();
+            sym.Initialize();
             if (s.Length > 0)
             {
                 var d = s.Split(Delimiter);
                 if (d.Length >= 4 && d[0].Length > 0)
                 {
-                    acc.Name = d[0];
-                    acc.Point = DoubleParse(d[1]);
-                    acc.Pip = DoubleParse(d[2]);
-                    acc.Digits = int.Parse(d[3]);
+                    sym.Name = d[0];
+                    sym.Point = DoubleParse(d[1]);
+                    sym.Pip = DoubleParse(d[2]);
+                    sym.Digits = int.Parse(d[3]);
                 }
             }
-            return acc;
+            return sym;
         }
         /// <summary>
         /// Проинициализировать TRADE
