@@ -103,7 +103,7 @@ namespace ClassLib.Trading
 
             StartRecordingOnTimedOrders = true;
 
-            CellSizePips = 5;
+            CellSizePips = DMMRowContent.CELL_PIP_SIZE;
 
             ApplyBreakeven = false;
             BreakevenExtraPips = 0;
@@ -336,34 +336,34 @@ namespace ClassLib.Trading
                 return null;
             }
 
-            if (obj is SStrategyParams)
+            if (obj is SStrategyParams strategyParams)
             {
                 strategy = new DMMStrategy();
 
-                strategy.ListRules = new List<CRule>(((SStrategyParams)obj).arrRules);
-                strategy.IsEnabled = ((SStrategyParams)obj).IsEnabled;
+                strategy.ListRules = new List<CRule>(strategyParams.arrRules);
+                strategy.IsEnabled = strategyParams.IsEnabled;
 
-                strategy.MaxUsedMargin = ((SStrategyParams)obj).MaxUsedMargin;
-                strategy.MaxFloatingPL = ((SStrategyParams)obj).MaxFloatingPL;
-                strategy.MaxPipValue = ((SStrategyParams)obj).MaxPipValue;
+                strategy.MaxUsedMargin = strategyParams.MaxUsedMargin;
+                strategy.MaxFloatingPL = strategyParams.MaxFloatingPL;
+                strategy.MaxPipValue = strategyParams.MaxPipValue;
 
-                strategy.CloseByPLMoreThan = ((SStrategyParams)obj).CloseByPLMoreThan;
-                strategy.CloseByPLessThan = ((SStrategyParams)obj).CloseByPLessThan;
+                strategy.CloseByPLMoreThan = strategyParams.CloseByPLMoreThan;
+                strategy.CloseByPLessThan = strategyParams.CloseByPLessThan;
 
-                strategy.RestartAfterWin = ((SStrategyParams)obj).RestartAfterWin;
-                strategy.RestartAfterLoss = ((SStrategyParams)obj).RestartAfterLoss;
-                strategy.IsRestartAfterCLoseAll = ((SStrategyParams)obj).IsRestartAfterCLoseAll;
+                strategy.RestartAfterWin = strategyParams.RestartAfterWin;
+                strategy.RestartAfterLoss = strategyParams.RestartAfterLoss;
+                strategy.IsRestartAfterCLoseAll = strategyParams.IsRestartAfterCLoseAll;
 
-                strategy.MaximalSpread = ((SStrategyParams)obj).MaximalSpread;
+                strategy.MaximalSpread = strategyParams.MaximalSpread;
 
-                strategy.ArrTimedOrders = ((SStrategyParams)obj).ArrTimedOrders;
-                strategy.StartRecordingOnTimedOrders = ((SStrategyParams)obj).StartRecordingOnTimedOrders;
+                strategy.ArrTimedOrders = strategyParams.ArrTimedOrders;
+                strategy.StartRecordingOnTimedOrders = strategyParams.StartRecordingOnTimedOrders;
 
-                strategy.StrategyAlerts.Init(((SStrategyParams)obj).arrAlertBricks, ((SStrategyParams)obj).PointAlert, ((SStrategyParams)obj).AlertBoxParams);
-                strategy.CellSizePips = ((SStrategyParams)obj).CellSizePips;
+                strategy.StrategyAlerts.Init(strategyParams.arrAlertBricks, strategyParams.PointAlert, strategyParams.AlertBoxParams);
+                strategy.CellSizePips = strategyParams.CellSizePips;
 
-                strategy.ApplyBreakeven = ((SStrategyParams)obj).ApplyBreakeven;
-                strategy.BreakevenExtraPips = ((SStrategyParams)obj).BreakevenExtraPips;
+                strategy.ApplyBreakeven = strategyParams.ApplyBreakeven;
+                strategy.BreakevenExtraPips = strategyParams.BreakevenExtraPips;
             }
 
             return strategy;
@@ -390,9 +390,9 @@ namespace ClassLib.Trading
             {
                 trade = CTrade.GetPosition(pair);                                  // get postion for a given symbol
             }
-            catch (Exception mesg)
+            catch (Exception e)
             {
-                message = string.Format("{0}: execution of {1}; GetPosition({2}) failed: {3}", content.Pair, rule.ToString(content.CellSize), pair, mesg.Message);
+                message = string.Format("{0}: execution of {1}; GetPosition({2}) failed: {3}", content.Pair, rule.ToString(content.CellSize), pair, e.Message);
                 return false;
             }
 
@@ -539,7 +539,7 @@ namespace ClassLib.Trading
                             if (result)
                             {
                                 // and then open new trade
-                                trade_new = CTrade.OpenTrade(pair, 0 == trade.Type ? 1 : 0, trade.Lots);
+                                trade_new = CTrade.OpenTrade(pair, CTrade.OP_BUY == trade.Type ? CTrade.OP_SELL : CTrade.OP_BUY, trade.Lots);
                                 if (null == trade_new || !trade_new.IsValid)
                                 {
                                     result = false;
@@ -569,7 +569,7 @@ namespace ClassLib.Trading
                             if (result && newLots > 0)
                             {
                                 // and then open new trade
-                                trade_new = CTrade.OpenTrade(pair, 0 == trade.Type ? 1 : 0, newLots);
+                                trade_new = CTrade.OpenTrade(pair, CTrade.OP_BUY == trade.Type ? CTrade.OP_SELL : CTrade.OP_BUY, newLots);
                                 if (null == trade_new || !trade_new.IsValid)
                                 {
                                     result = false;
@@ -598,7 +598,7 @@ namespace ClassLib.Trading
                             if (result)
                             {
                                 // and then open new trade
-                                trade_new = CTrade.OpenTrade(pair, 0 == trade.Type ? 1 : 0, 0.5 * trade.Lots);
+                                trade_new = CTrade.OpenTrade(pair, CTrade.OP_BUY == trade.Type ? CTrade.OP_SELL : CTrade.OP_BUY, 0.5 * trade.Lots);
                                 if (null == trade_new || !trade_new.IsValid)
                                 {
                                     result = false;
@@ -815,7 +815,7 @@ namespace ClassLib.Trading
             rowContent.LastOperation = ENUM_LAST_OP.LAST_OP_NONE;
 
             if (rowContent.InitialLots > 0
-                && (0 == rowContent.InitialType || 1 == rowContent.InitialType)                             // buy or sell
+                && (CTrade.OP_BUY == rowContent.InitialType || CTrade.OP_SELL == rowContent.InitialType)                             // buy or sell
                 )
             {
                 if (pl >= 0)
@@ -823,7 +823,7 @@ namespace ClassLib.Trading
                     var restart = rowContent.RestartAfterWin;
                     if (0 != restart)
                     {
-                        type = restart > 0 ? (0 == rowContent.InitialType ? 0 : 1) : (0 != rowContent.InitialType ? 0 : 1);
+                        type = restart > 0 ? (CTrade.OP_BUY == rowContent.InitialType ? CTrade.OP_BUY : CTrade.OP_SELL) : (CTrade.OP_BUY != rowContent.InitialType ? CTrade.OP_BUY : CTrade.OP_SELL);
                         rowContent.RestartAfterWin = restart > 0 ? restart - 1 : restart + 1;               // reduce the counter
                     }
                 }
@@ -832,7 +832,7 @@ namespace ClassLib.Trading
                     var restart = rowContent.RestartAfterLoss;
                     if (0 != restart)
                     {
-                        type = restart > 0 ? (0 == rowContent.InitialType ? 0 : 1) : (0 != rowContent.InitialType ? 0 : 1);
+                        type = restart > 0 ? (CTrade.OP_BUY == rowContent.InitialType ? CTrade.OP_BUY : CTrade.OP_SELL) : (CTrade.OP_BUY != rowContent.InitialType ? CTrade.OP_BUY : CTrade.OP_SELL);
                         rowContent.RestartAfterLoss = restart > 0 ? restart - 1 : restart + 1;              // reduce the counter
                     }
                 }
@@ -859,7 +859,7 @@ namespace ClassLib.Trading
                     else
                     {
                         rowContent.LastOperation = ENUM_LAST_OP.LAST_OP_NONE;
-                        message = string.Format("{0}: Restarting of {1} {2:F2} failed: {3}", rowContent.Pair, (0 == type) ? "buy" : "sell", rowContent.InitialLots, message);
+                        message = string.Format("{0}: Restarting of {1} {2:F2} failed: {3}", rowContent.Pair, (CTrade.OP_BUY == type) ? "buy" : "sell", rowContent.InitialLots, message);
                     }
                 }
             }

@@ -41,7 +41,7 @@ namespace ClassLib.Trading
         }
         public bool IsBuy
         {
-            get { return Type == 0; }
+            get { return Type == OP_BUY; }
         }
         public static bool IsClosedPartially
         {
@@ -290,18 +290,18 @@ namespace ClassLib.Trading
             if (iQty == 0 || iArr == null) return null;
 
             CTrade pos = new CTrade(iArr[0]);
-            double lots = pos.Type == 0 ? pos.Lots : -pos.Lots;
+            double lots = pos.Type == OP_BUY ? pos.Lots : -pos.Lots;
             for (int i = 1; i < iArr.Length; i++)
             {
                 CTrade trade = new CTrade(iArr[i]);
                 if (trade.IsValid)
                 {
-                    lots += trade.Type == 0 ? trade.Lots : -trade.Lots;
+                    lots += trade.Type == OP_BUY ? trade.Lots : -trade.Lots;
                     pos.Profit += trade.Profit;
                     pos.ProfitPips += trade.ProfitPips;
                 }
             }
-            pos.Type = lots >= 0 ? 0 : 1;
+            pos.Type = lots >= 0 ? OP_BUY : OP_SELL;
             pos.Lots = Math.Abs(lots);
             
             return pos;
@@ -321,7 +321,7 @@ namespace ClassLib.Trading
                                     double slPips = 0, double tpPips = 0, 
                                     int magicNumber = 0)
         {
-            if (type != 0 && type != 1)
+            if (type != OP_BUY && type != OP_SELL)
             {
                 CAccount.WriteToLog("CTrade.OpenTrade() invalid order type {0}", type);
                 return null;
@@ -357,7 +357,7 @@ namespace ClassLib.Trading
             catch
             {
                 string msg = String.Format("CTrade.OpenTrade(): Opening {0} {1:F2} {2} failed",
-                                            type == 0 ? "Buy" : "Sell", lots, pair);
+                                            type == OP_BUY ? "Buy" : "Sell", lots, pair);
                 CAccount.WriteToLog(msg);
                 throw new Exception(msg);
             }
@@ -443,7 +443,7 @@ namespace ClassLib.Trading
                 digits = "F5"; 
             }
     
-            string str = String.Format("#{0} {1} {2:F2} {3} at {4}", Ticket, Type == 0 ? "buy" : "sell", Lots, Symbol, OpenPrice.ToString(digits));
+            string str = String.Format("#{0} {1} {2:F2} {3} at {4}", Ticket, Type == OP_BUY ? "buy" : "sell", Lots, Symbol, OpenPrice.ToString(digits));
             if (StopLoss > 0)   str = String.Format("{0}; sl {1}", str, StopLoss.ToString(digits));
             if (TakeProfit > 0) str = String.Format("{0}; tp {1}", str, TakeProfit.ToString(digits));
             if (CloseTime > OpenTime) str = String.Format("{0}; P/L {1:F2}", str, Profit);
@@ -474,7 +474,7 @@ namespace ClassLib.Trading
                 }
             }
 
-            return (Type == 0 ? ClosePrice - OpenPrice : OpenPrice - ClosePrice) / m_pip;
+            return (Type == OP_BUY ? ClosePrice - OpenPrice : OpenPrice - ClosePrice) / m_pip;
         }
 
         public bool Equals(CTrade trade)
