@@ -52,17 +52,17 @@ namespace ClassLib.Trading
         /// <returns>Array of account currency statistics</returns>
         public static CCurrencyStats[] GetAccountCurrenciesStats( ref CTradeCollection posCollection )
         {
-            string basePair;
-            string quotedPair;
+            string baseCurrency;
+            string quoteCurrency;
             // init currency statistics
             List<CCurrencyStats> stats = new List<CCurrencyStats>();
 
             foreach( CTrade pos in posCollection )
             {
                 CSymbol symb = null;
-                PairToBaseQuoteCurrencies( pos.Symbol, out basePair, out quotedPair );
-                // add basePair
-                int idx = GetIndexOfCurrency( stats, basePair );
+                PairToBaseQuoteCurrencies( pos.Symbol, out baseCurrency, out quoteCurrency );
+                // add baseCurrency
+                int idx = GetIndexOfCurrency( stats, baseCurrency );
                 if( idx >= 0 )
                 {
                     stats[idx].AddLots( pos.Lots, pos.IsBuy );
@@ -70,12 +70,12 @@ namespace ClassLib.Trading
                 else
                 {
                     symb = new CSymbol( pos.Symbol );
-                    CCurrencyStats item = new CCurrencyStats( basePair, symb.IsValid() ? symb.PipValue : 10 );
+                    CCurrencyStats item = new CCurrencyStats( baseCurrency, symb.IsValid() ? symb.PipValue : 10 );
                     item.AddLots( pos.Lots, pos.IsBuy );
                     stats.Add( item );
                 }
-                // add quotedPair
-                idx = GetIndexOfCurrency( stats, quotedPair );
+                // add quoteCurrency
+                idx = GetIndexOfCurrency( stats, quoteCurrency );
                 if( idx >= 0 )
                 {
                     stats[idx].AddLots( pos.Lots, !pos.IsBuy );
@@ -84,7 +84,7 @@ namespace ClassLib.Trading
                 {
                     if( symb == null ) 
                         symb = new CSymbol( pos.Symbol );
-                    CCurrencyStats item = new CCurrencyStats( quotedPair, symb.IsValid() ? symb.PipValue : 10 );
+                    CCurrencyStats item = new CCurrencyStats( quoteCurrency, symb.IsValid() ? symb.PipValue : 10 );
                     item.AddLots( pos.Lots, !pos.IsBuy );
                     stats.Add( item );
                 }
@@ -108,22 +108,22 @@ namespace ClassLib.Trading
 
             foreach( CCurrencyStats item in arrStats ) item.PL = 0;
 
-            string basePair = null;
-            string quotedPair = null;
+            string baseCurrency = null;
+            string quoteCurrency = null;
             double cycleProfit = 0.0;
 
             foreach( CTrade pos in posCollection )
             {
-                PairToBaseQuoteCurrencies( pos.Symbol, out basePair, out quotedPair );
-                int idxBase = GetIndexOfCurrency( arrStats, basePair );
-                int idxQuoted = GetIndexOfCurrency( arrStats, quotedPair );
+                PairToBaseQuoteCurrencies( pos.Symbol, out baseCurrency, out quoteCurrency );
+                int idxBase = GetIndexOfCurrency( arrStats, baseCurrency );
+                int idxQuoted = GetIndexOfCurrency( arrStats, quoteCurrency );
 
                 if( idxBase >= 0 && idxQuoted >= 0 )
                 {
-                    double temp = pos.ProfitPips * arrStats[idxQuoted].CurrencyCost;
-                    arrStats[idxBase].PL += pos.IsBuy ? temp : -temp;
-                    arrStats[idxQuoted].PL += pos.IsBuy ? -temp : temp;
-                    cycleProfit += Math.Abs( temp );
+                    double pl = pos.ProfitPips * arrStats[idxQuoted].CurrencyCost;
+                    arrStats[idxBase].PL += pos.IsBuy ? pl : -pl;
+                    arrStats[idxQuoted].PL += pos.IsBuy ? -pl : pl;
+                    cycleProfit += Math.Abs( pl );
                 }
             }
             // compute total account open positions

@@ -172,16 +172,16 @@ namespace ClassLib.Trading
                     minLot = 0.01; lotStep = 0.01; maxLot = 10;
                 }
             }
-            double size1 = lotStep * Math.Round(size / lotStep);
-            if (minLot > 0 && size1 < minLot )
+            double lots = lotStep * Math.Round(size / lotStep);
+            if (minLot > 0 && lots < minLot )
             {
-                size1 = minLot;
+                lots = minLot;
             }
-            if(maxLot > 0  && size1 > maxLot)
+            if(maxLot > 0  && lots > maxLot)
             {
-                size1 = maxLot;
+                lots = maxLot;
             }
-            return size1;
+            return lots;
         }
 
 

@@ -79,7 +79,7 @@ namespace ClassLib.Trading
             int qty = CTrade.ChangedTradeTickets(ref arrTickets);
             if (qty == 0 || arrTickets == null) return false;
 
-            bool unchanged = false;
+            bool tradeClosed = false;
             foreach (int ticket in arrTickets)
             {
                 int index = IndexOf(ticket);
@@ -92,7 +92,7 @@ namespace ClassLib.Trading
                             OnTradeClosed(m_innerCollection[index]);
                         
                         m_innerCollection.RemoveAt(index);
-                        unchanged = true;
+                        tradeClosed = true;
                     }
                 }
                 else
@@ -109,7 +109,7 @@ namespace ClassLib.Trading
             
             Array.Resize<int>(ref arrTickets, 0);
 
-            if(unchanged) GetActiveTrades(); // just reinit collection with active trades if some trades were closed
+            if(tradeClosed) GetActiveTrades(); // just reinit collection with active trades if some trades were closed
 
             return true;
         }
@@ -127,9 +127,9 @@ namespace ClassLib.Trading
                     col[index].OpenPrice   = (col[index].OpenPrice * col[index].Lots + 
                                               m_innerCollection[i].OpenPrice * m_innerCollection[i].Lots)/
                                                 (col[index].Lots + m_innerCollection[i].Lots);
-                    double lots            = col[index].Type == 0 ? col[index].Lots : -col[index].Lots;
-                    lots += m_innerCollection[i].Type == 0 ? m_innerCollection[i].Lots : -m_innerCollection[i].Lots;
-                    col[index].Type        = lots >= 0 ? 0 : 1;
+                    double lots            = col[index].Type == CTrade.OP_BUY ? col[index].Lots : -col[index].Lots;
+                    lots += m_innerCollection[i].Type == CTrade.OP_BUY ? m_innerCollection[i].Lots : -m_innerCollection[i].Lots;
+                    col[index].Type        = lots >= 0 ? CTrade.OP_BUY : CTrade.OP_SELL;
                     col[index].Lots        = Math.Abs(lots);
                     col[index].Profit     += m_innerCollection[i].Profit;
                     col[index].Swap       += m_innerCollection[i].Swap;
@@ -152,19 +152,19 @@ namespace ClassLib.Trading
             return m_innerCollection.FindIndex(x => { return String.Compare(symbol, x.Symbol, true) == 0; });
         }
 
-        /// <lt-inheritdoc />
+        /// <inheritdoc />
         public int Count 
         {
             get { return m_innerCollection.Count; }
         }
         
-        /// <lt-inheritdoc />
+        /// <inheritdoc />
         public bool IsReadOnly  
         { 
             get { return false;} 
         }
 
-        /// <lt-inheritdoc />
+        /// <inheritdoc />
         public CTrade this[int index]
         {
             get 
@@ -178,7 +178,7 @@ namespace ClassLib.Trading
             }
         }
 
-        /// <lt-inheritdoc />
+        /// <inheritdoc />
         public CTrade this[string pair]
         {
             get 
@@ -194,7 +194,7 @@ namespace ClassLib.Trading
             }
         }
 
-        /// <lt-inheritdoc />
+        /// <inheritdoc />
         public void Add(CTrade item)
         {
             if (!m_innerCollection.Contains(item))
@@ -203,13 +203,13 @@ namespace ClassLib.Trading
             }
         }
 
-        /// <lt-inheritdoc />
+        /// <inheritdoc />
         public void Clear()
         {
             m_innerCollection.Clear();
         }
 
-        /// <lt-inheritdoc />
+        /// <inheritdoc />
         public bool Contains(CTrade item)
         {
             bool contains = false;
@@ -223,7 +223,7 @@ namespace ClassLib.Trading
             return contains;
         }
 
-        /// <lt-inheritdoc />
+        /// <inheritdoc />
         public void  CopyTo(CTrade[] array, int arrayIndex)
         {
             if (array != null && arrayIndex >= 0 && m_innerCollection.Count <= (array.Length - arrayIndex))
@@ -235,7 +235,7 @@ namespace ClassLib.Trading
             }
         }
 
-        /// <lt-inheritdoc />
+        /// <inheritdoc />
         public bool Remove(CTrade item)
         {
             for (int i = 0; i < m_innerCollection.Count; i++)
@@ -250,22 +250,22 @@ namespace ClassLib.Trading
             return false;
         }
 
-        /// <lt-remarks>
+        /// <remarks>
         /// Parameter 'index' is <b>zero-based</b>, so a 0 corresponds to the first element in the collection.
-        /// </lt-remarks>
-        /// <lt-inheritdoc />
+        /// </remarks>
+        /// <inheritdoc />
         public void RemoveAt(int index)
         {
             if(0 <= index && index < Count) m_innerCollection.RemoveAt(index);
         }
 
-        /// <lt-inheritdoc />
+        /// <inheritdoc />
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
             return m_innerCollection.GetEnumerator();
         }
     
-        /// <lt-inheritdoc />
+        /// <inheritdoc />
         IEnumerator<CTrade> IEnumerable<CTrade>.GetEnumerator()
         {
             return m_innerCollection.GetEnumerator();
