@@ -14,7 +14,7 @@ namespace ControlLib
     /// <summary>
     /// Interaction logic for GaugeControl.xaml
     /// </summary>
-    public partial class GaugeControl
+    public partial class GaugeControl : UserControl
     {
         #region MEMBERS
 
@@ -97,8 +97,7 @@ namespace ControlLib
         {
             var mi = args.Source as MenuItem;
             if (mi == null) return;
-            var ln = mi.Name;
-            if (ln == "settings")
+            if (mi.Name == "settings")
                 SettingsAlertsDialog();
         }
 
@@ -202,10 +201,10 @@ namespace ControlLib
             {
                 if (_prevValue * elem.Price < 0.0) continue;
                 // Display segment on gauge
-                var valuse = (elem.Price < _minValue) ? Math.Abs(elem.Price) : elem.Price;
-                if      (valuse < _minValue) valuse = _minValue;
-                else if (valuse > _maxValue) valuse = _maxValue;
-                var phi     = 3 * Math.PI / 2 - (2 * Math.PI - 2 * _alpha) * (valuse - _minValue) / (_maxValue - _minValue) - _alpha;
+                var alertValue = (elem.Price < _minValue) ? Math.Abs(elem.Price) : elem.Price;
+                if      (alertValue < _minValue) alertValue = _minValue;
+                else if (alertValue > _maxValue) alertValue = _maxValue;
+                var phi     = 3 * Math.PI / 2 - (2 * Math.PI - 2 * _alpha) * (alertValue - _minValue) / (_maxValue - _minValue) - _alpha;
 
                 // Outer point
                 var x       = _centerX + _radius * Math.Cos(phi);
