@@ -102,7 +102,7 @@ namespace ControlLib
             Loaded += DMControl_Loaded;
             KeyDown += DMControl_KeyDown;
 
-            InitContentMenu();
+            InitContextMenu();
         }
 
         public event OnContextMenuEventHandler OnContextMenu = null;
@@ -152,7 +152,7 @@ namespace ControlLib
 
         protected int CellSizePips
         {
-            get { return (Strategy == null || !Strategy.IsEnabled) ? 5 : Strategy.CellSizePips; }
+            get { return (Strategy == null || !Strategy.IsEnabled) ? DMMRowContent.CELL_PIP_SIZE : Strategy.CellSizePips; }
         }
         #endregion
 
@@ -378,7 +378,7 @@ namespace ControlLib
 
         protected void UpdateStategySettings(ref Strategy_SettingsDialog dlg)
         {
-            Boolean bEnabledChanged = (Boolean)(Strategy.IsEnabled != dlg.Strategy.IsEnabled);
+            Boolean bEnabledChanged = Strategy.IsEnabled != dlg.Strategy.IsEnabled;
             
             if (dlg.IsStrategyChanged)
             {
@@ -441,9 +441,9 @@ namespace ControlLib
             m_dmmSettings.CellSizePips = dlg.Strategy.CellSizePips;
             m_dmmSettings.ApplyBreakeven = dlg.Strategy.ApplyBreakeven;
             m_dmmSettings.BreakevenExtraPips = dlg.Strategy.BreakevenExtraPips;
-            Boolean bChangedRestartByWin = (Boolean)(m_dmmSettings.RestartAfterWin != dlg.Strategy.RestartAfterWin);
-            Boolean bChangedRestartByLoss = (Boolean)(m_dmmSettings.RestartAfterLoss != dlg.Strategy.RestartAfterLoss);
-            Boolean bChangedCloseAllRestarting = (Boolean)(m_dmmSettings.RestartAfterCLoseAll != dlg.Strategy.IsRestartAfterCLoseAll);
+            Boolean bChangedRestartByWin = m_dmmSettings.RestartAfterWin != dlg.Strategy.RestartAfterWin;
+            Boolean bChangedRestartByLoss = m_dmmSettings.RestartAfterLoss != dlg.Strategy.RestartAfterLoss;
+            Boolean bChangedCloseAllRestarting = m_dmmSettings.RestartAfterCLoseAll != dlg.Strategy.IsRestartAfterCLoseAll;
             if (bChangedRestartByWin || bChangedRestartByLoss || bChangedCloseAllRestarting)
             {
                 int count = m_listRowContents == null ? 0 : m_listRowContents.Count;
@@ -1167,7 +1167,7 @@ namespace ControlLib
                 {
                     String message = String.Format("{0} P/L reached {1:F1} pips",
                                                     m_listRowContents[idxRow].Pair,
-                                                    (double)(newSelectedCell > 0 ? (newSelectedCell - 1) * CellSizePips : (newSelectedCell + 1) * CellSizePips));
+                                                    (newSelectedCell > 0 ? (newSelectedCell - 1) * CellSizePips : (newSelectedCell + 1) * CellSizePips));
 
                     FireAlert( "Box Alert" , message, Strategy.StrategyAlerts.AlertBoxParams); // + P/L, - P/L
                     
@@ -1335,7 +1335,7 @@ namespace ControlLib
         #endregion
 
         #region Protected funtions
-        protected void InitContentMenu()
+        protected void InitContextMenu()
         {
             ContextMenu csMenu = new ContextMenu();
 
@@ -1698,7 +1698,7 @@ namespace ControlLib
 
         protected void RemoveAlertsFor(String pair)
         {
-            for(int idxCell = 1; idxCell <= 9; idxCell++)
+            for(int idxCell = 1; idxCell <= DMMRowContent.CELL_AMOUNT; idxCell++)
             {
                 RemoveCellAlert(pair, idxCell);
                 RemoveCellAlert(pair, -idxCell);
@@ -1712,7 +1712,7 @@ namespace ControlLib
             if (dynamicDmmRowsPanel.Children[idxRow] is DMM_RowControl)
             {
                 DMM_RowControl dmmRow = dynamicDmmRowsPanel.Children[idxRow] as DMM_RowControl;
-                for (int idxCell = 1; idxCell <= 9; idxCell++)
+                for (int idxCell = 1; idxCell <= DMMRowContent.CELL_AMOUNT; idxCell++)
                 {
                     dmmRow.SetAlert(idxCell, false, false);
                     dmmRow.SetAlert(-idxCell, false, false);
@@ -2306,7 +2306,7 @@ namespace ControlLib
                         {
                             this.Dispatcher.Invoke(DispatcherPriority.Render, new Action(() => { m_activityLog.Write("{0}: creating timed order failed: {1}", timedOrder.Pair, ex.Message); }));
                         }
-                        CPendingTasks.Add(Strategy == null ? 0 : Strategy.MaximalSpread, Strategy == null ? 0 : Strategy.MaxPipValue, (0 <= idxPair && idxPair < m_listRowContents.Count) ? m_listRowContents[idxPair] : new DMMRowContent(new CSymbol(timedOrder.Pair), 5), orderRule);
+                        CPendingTasks.Add(Strategy == null ? 0 : Strategy.MaximalSpread, Strategy == null ? 0 : Strategy.MaxPipValue, (0 <= idxPair && idxPair < m_listRowContents.Count) ? m_listRowContents[idxPair] : new DMMRowContent(new CSymbol(timedOrder.Pair), DMMRowContent.CELL_PIP_SIZE), orderRule);
                         flag = false;
                     }
 
