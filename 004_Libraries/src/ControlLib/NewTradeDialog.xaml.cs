@@ -359,7 +359,7 @@ namespace ControlLib
 		}
 		private void OnBuyMarket(object sender, RoutedEventArgs e)
 		{
-			if (OpenTrade(0))
+			if (OpenTrade(CTrade.OP_BUY))
 			{
 				ShowResult(m_newTrade.ToString());
 				DialogResult = true;
@@ -368,7 +368,7 @@ namespace ControlLib
 		}
 		private void OnSellMarket(object sender, RoutedEventArgs e)
 		{
-			if (OpenTrade(1))
+			if (OpenTrade(CTrade.OP_SELL))
 			{
 				ShowResult(m_newTrade.ToString());
 				DialogResult = true;
@@ -401,7 +401,7 @@ namespace ControlLib
 		{
 			if (m_defaultParams.DisableConfirmation) { return true; }
 
-			string msg = string.Format("Place {0} {1:F2} {2}", type == 0 ? "Buy" : "Sell", lots, pair);
+			string msg = string.Format("Place {0} {1:F2} {2}", type == CTrade.OP_BUY ? "Buy" : "Sell", lots, pair);
 			if (slPips > 0.0) { msg = string.Format("{0}; sl {1:F1} pips", msg, slPips); }
 			if (tpPips > 0.0) { msg = string.Format("{0}; tp {1:F1} pips", msg, tpPips); }
 

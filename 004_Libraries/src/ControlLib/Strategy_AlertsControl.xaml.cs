@@ -73,7 +73,7 @@ namespace ControlLib
         {
             InitializeComponent();
             CreateCells();
-            InitializeLabels(5);
+            InitializeLabels(ClassLib.Trading.DMMRowContent.CELL_PIP_SIZE);
 
             PointAlertNum.MinValue = 0.0M;
             PointAlertNum.DecimalPlaces = 2;

@@ -36,7 +36,7 @@ namespace ControlLib
         public Strategy_RowControl()
         {
             InitializeComponent();
-            InitializeLabels(5);
+            InitializeLabels(DMMRowContent.CELL_PIP_SIZE);
 
             Strategy = null;
             m_selectedIconType = ENUM_RULE_TYPE.None;
@@ -68,24 +68,24 @@ namespace ControlLib
         public void InitializeLabels(int cellPips)
         {
             string strName = null;
-            object imgObject;
+            object labelObject;
 
             for (int i = 1; i < Strategy_RowControl.CELLS_AMOUNT; i = i + 1)
             {
                 // Initializing positive labels.
                 strName = String.Format("Label_P_{0}", i);
-                imgObject = RootStackPanel.FindName(strName);
-                if (imgObject != null && imgObject is Label)
+                labelObject = RootStackPanel.FindName(strName);
+                if (labelObject != null && labelObject is Label)
                 {
-                    (imgObject as Label).Content = (i * cellPips).ToString();
+                    (labelObject as Label).Content = (i * cellPips).ToString();
                 }
 
                 // Initializing negative labels.
                 strName = String.Format("Label_N_{0}", i);
-                imgObject = RootStackPanel.FindName(strName);
-                if (imgObject != null && imgObject is Label)
+                labelObject = RootStackPanel.FindName(strName);
+                if (labelObject != null && labelObject is Label)
                 {
-                    (imgObject as Label).Content = (-i * cellPips).ToString();
+                    (labelObject as Label).Content = (-i * cellPips).ToString();
                 }
             }
         }

@@ -22,11 +22,11 @@ namespace ControlLib
             get
             {
                 StrategyRow.Strategy.IsEnabled = IsEnabledCB.IsChecked.Value;
-                StrategyRow.Strategy.MaxUsedMargin = (double) MaxUsedMargin.Value;
-                StrategyRow.Strategy.MaxFloatingPL = (double) MaxFloatingPL.Value;
-                StrategyRow.Strategy.MaxPipValue = (double) MaxPIPValue.Value;
-                StrategyRow.Strategy.CloseByPLMoreThan = (double) CloseByPLMoreThan.Value;
-                StrategyRow.Strategy.CloseByPLessThan = (double) CloseByPLessThan.Value;
+                StrategyRow.Strategy.MaxUsedMargin = MaxUsedMargin.Value;
+                StrategyRow.Strategy.MaxFloatingPL = MaxFloatingPL.Value;
+                StrategyRow.Strategy.MaxPipValue = MaxPIPValue.Value;
+                StrategyRow.Strategy.CloseByPLMoreThan = CloseByPLMoreThan.Value;
+                StrategyRow.Strategy.CloseByPLessThan = CloseByPLessThan.Value;
                 StrategyRow.Strategy.MaximalSpread = (int) MaximalSpredNum.Value;
                 StrategyRow.Strategy.CellSizePips = (int)CellSizeNum.Value;
                 StrategyRow.Strategy.ApplyBreakeven = BreakevenCB.IsChecked.Value;
@@ -72,7 +72,7 @@ namespace ControlLib
         {
             InitializeComponent();
 
-            Title = strategy.FileName == null ? "DMM Strategy" : string.Format("{0}: {1}", "DMM Strategy", Path.GetFileNameWithoutExtension(strategy.FileName));
+            Title = strategy.FileName == null ? DMM_MainControl.TITLE : string.Format("{0}: {1}", DMM_MainControl.TITLE, Path.GetFileNameWithoutExtension(strategy.FileName));
 
             StrategyRow.InitStrategy(strategy);
 
@@ -106,11 +106,11 @@ namespace ControlLib
         private void OnOKClick(object sender, RoutedEventArgs e)
         {
             StrategyRow.Strategy.IsEnabled = IsEnabledCB.IsChecked.Value;
-            StrategyRow.Strategy.MaxUsedMargin = (double) MaxUsedMargin.Value;
-            StrategyRow.Strategy.MaxFloatingPL = (double) MaxFloatingPL.Value;
-            StrategyRow.Strategy.MaxPipValue = (double) MaxPIPValue.Value;
-            StrategyRow.Strategy.CloseByPLMoreThan = (double) CloseByPLMoreThan.Value;
-            StrategyRow.Strategy.CloseByPLessThan = (double) CloseByPLessThan.Value;
+            StrategyRow.Strategy.MaxUsedMargin = MaxUsedMargin.Value;
+            StrategyRow.Strategy.MaxFloatingPL = MaxFloatingPL.Value;
+            StrategyRow.Strategy.MaxPipValue = MaxPIPValue.Value;
+            StrategyRow.Strategy.CloseByPLMoreThan = CloseByPLMoreThan.Value;
+            StrategyRow.Strategy.CloseByPLessThan = CloseByPLessThan.Value;
             StrategyRow.Strategy.MaximalSpread = (int) MaximalSpredNum.Value;
 
             if (StrategyRow.Strategy.CellSizePips != ((int)CellSizeNum.Value))
@@ -216,8 +216,8 @@ namespace ControlLib
             SaveFileDialog dlg = new SaveFileDialog()
             {
                 InitialDirectory = DMM_MainControl.GetDefaultDirectory(),
-                DefaultExt = ".str",
-                Filter = String.Format("Strategies ({0})|*{0}", ".str"),
+                DefaultExt = DMM_MainControl.DEFAULT_EXT,
+                Filter = String.Format("Strategies ({0})|*{0}", DMM_MainControl.DEFAULT_EXT),
                 FileName = StrategyRow.Strategy.FileName == null ? DMM_MainControl.GetDefaultName() : Path.GetFileName(StrategyRow.Strategy.FileName)
             };
             
@@ -225,7 +225,7 @@ namespace ControlLib
             {
                 DMMStrategy strategy = Strategy;
                 strategy.Save(dlg.FileName);
-                Title = string.Format("{0}: {1}", "DMM Strategy", Path.GetFileNameWithoutExtension(dlg.FileName));
+                Title = string.Format("{0}: {1}", DMM_MainControl.TITLE, Path.GetFileNameWithoutExtension(dlg.FileName));
             }
         }
 
@@ -234,16 +234,16 @@ namespace ControlLib
             OpenFileDialog dlg = new OpenFileDialog
             {
                 InitialDirectory = DMM_MainControl.GetDefaultDirectory(),
-                DefaultExt = ".str",
-                Filter = String.Format("Strategies ({0})|*{0}", ".str"),
-                FileName = StrategyRow.Strategy.FileName == null ? string.Format("{0}1", "strategy") : Path.GetFileName(StrategyRow.Strategy.FileName)
+                DefaultExt = DMM_MainControl.DEFAULT_EXT,
+                Filter = String.Format("Strategies ({0})|*{0}", DMM_MainControl.DEFAULT_EXT),
+                FileName = StrategyRow.Strategy.FileName == null ? string.Format("{0}1", DMM_MainControl.DEFAULT_NAME) : Path.GetFileName(StrategyRow.Strategy.FileName)
             };
 
             if (dlg.ShowDialog().Value)
             {
                 Load(dlg.FileName);
                 StrategyRow.Strategy.FileName = dlg.FileName;
-                Title = string.Format("{0}: {1}", "DMM Strategy", Path.GetFileNameWithoutExtension(dlg.FileName));
+                Title = string.Format("{0}: {1}", DMM_MainControl.TITLE, Path.GetFileNameWithoutExtension(dlg.FileName));
             }
         }
         private void Load(string fileName)

@@ -137,7 +137,7 @@ namespace ControlLib
 					STimedOrder sTimedOrder = new STimedOrder( dmmSymbol );
 					try
 					{
-						sTimedOrder.Volume = MQLFunctions.MarketInfo( dmmSymbol, 23 ); // Min volume for {dmmSymbol} instrument lot
+						sTimedOrder.Volume = MQLFunctions.MarketInfo( dmmSymbol, MQLFunctions.MODE_MINLOT ); // Min volume for {dmmSymbol} instrument lot
 					}
 					catch ( Exception )
 					{
