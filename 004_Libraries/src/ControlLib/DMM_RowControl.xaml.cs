@@ -100,7 +100,7 @@ namespace ControlLib
                 if (m_prevProfitInPips*m_currentContent.Profit > 0 && Math.Floor(m_prevProfitInPips/m_currentContent.CellSize) == Math.Floor(m_currentContent.ProfitInPips/m_currentContent.CellSize))
                 {
                     int cellNum = (int)System.Math.Floor(profitInPips / m_currentContent.CellSize);
-                    if (cellNum < 9)
+                    if (cellNum < DMMRowContent.CELL_AMOUNT)
                     {
                         FillCell(cellNum + 1, profitInPips - cellNum * m_currentContent.CellSize, m_currentContent.Profit < 0);
                     }
@@ -115,11 +115,11 @@ namespace ControlLib
                 }
             }
 
-            bool isFlatPosition = string.IsNullOrEmpty(m_currentContent.Pair);
+            bool isEmptyRow = string.IsNullOrEmpty(m_currentContent.Pair);
 
             m_prevProfitInPips = m_currentContent.ProfitInPips;
             ClearActiveRowControls();
-            if (!isFlatPosition && m_currentContent.IsFlatPosition)
+            if (!isEmptyRow && m_currentContent.IsFlatPosition)
             {
                 ClearActiveAlerts();
             }
@@ -129,10 +129,10 @@ namespace ControlLib
 
             int cellCode = 1;
             bool isLoss = true;
-            if(!isFlatPosition)
+            if(!isEmptyRow)
             {
                 isLoss = m_currentContent.Profit < 0;
-                while (profitInPips > 0 && cellCode <= 9)
+                while (profitInPips > 0 && cellCode <= DMMRowContent.CELL_AMOUNT)
                 {
                     FillCell(cellCode, profitInPips, isLoss);
                     SetCellContextMenu(isLoss, cellCode);
@@ -162,14 +162,14 @@ namespace ControlLib
                 }
             }
 
-            while (cellCode <= 9)
+            while (cellCode <= DMMRowContent.CELL_AMOUNT)
             {
                 SetCellContextMenu(isLoss, cellCode);
                 cellCode++;
             }
 
             cellCode = 1;
-            while (cellCode <= 9)
+            while (cellCode <= DMMRowContent.CELL_AMOUNT)
             {
                 SetCellContextMenu(!isLoss, cellCode);
                 cellCode++;
@@ -269,7 +269,7 @@ namespace ControlLib
             object maybe = null, maybeBlink = null;
             foreach (CRule rule in m_currentContent.Rules)
             {
-                if (System.Math.Abs(rule.CellCode) > 9) continue;
+                if (System.Math.Abs(rule.CellCode) > DMMRowContent.CELL_AMOUNT) continue;
 
                 string cellName = string.Format("{0}{1}", rule.CellCode < 0 ? "Lost" : "Profit", System.Math.Abs(rule.CellCode));
 
@@ -421,12 +421,12 @@ namespace ControlLib
         /// </summary>
         private void ClearRowControls()
         {
-            for (int cellCode = -1; cellCode >= -9; cellCode--)
+            for (int cellCode = -1; cellCode >= -DMMRowContent.CELL_AMOUNT; cellCode--)
             {
                 HideCellControls(cellCode);
             }
 
-            for (int cellCode = 1; cellCode <= 9; cellCode++)
+            for (int cellCode = 1; cellCode <= DMMRowContent.CELL_AMOUNT; cellCode++)
             {
                 HideCellControls(cellCode);
             }
@@ -444,7 +444,7 @@ namespace ControlLib
         /// </summary>
         private void ClearActiveRowControls()
         {
-            for (int cellCode = 1; cellCode <= 9; cellCode++)
+            for (int cellCode = 1; cellCode <= DMMRowContent.CELL_AMOUNT; cellCode++)
             {
                 HideActiveCellControls(-cellCode);
                 HideActiveCellControls(cellCode);
@@ -538,7 +538,7 @@ namespace ControlLib
         /// </summary>
         public void HideBlinkingFunctions()
         {
-            for (int cellCode = 1; cellCode <= 9; cellCode++)
+            for (int cellCode = 1; cellCode <= DMMRowContent.CELL_AMOUNT; cellCode++)
             {
                 HideBlinkingCellFunction(-cellCode);
                 HideBlinkingCellFunction(cellCode);
@@ -625,9 +625,9 @@ namespace ControlLib
             }
             else
             {
-                bool isFlatPosition = !m_currentContent.IsFlatPosition;
-                ((MenuItem)LostValbl.ContextMenu.Items[1]).IsEnabled = isFlatPosition;
-                ((MenuItem)ProfitValLbl.ContextMenu.Items[1]).IsEnabled = isFlatPosition;
+                bool hasPosition = !m_currentContent.IsFlatPosition;
+                ((MenuItem)LostValbl.ContextMenu.Items[1]).IsEnabled = hasPosition;
+                ((MenuItem)ProfitValLbl.ContextMenu.Items[1]).IsEnabled = hasPosition;
             }
         }
 
@@ -757,7 +757,7 @@ namespace ControlLib
             }
 
             Border cell = (Border)maybe;
-            bool isFlatPosition = string.IsNullOrEmpty(m_currentContent.Pair);
+            bool isEmptyRow = string.IsNullOrEmpty(m_currentContent.Pair);
 
             ContextMenu cm = new ContextMenu();
 
@@ -830,7 +830,7 @@ namespace ControlLib
             mi.Name = string.Format("remove_{0}_{1}", isLoss ? "n" : "p", cellNum);
             cm.Items.Add(mi);
 
-            if (!isFlatPosition)
+            if (!isEmptyRow)
             {
                 cm.Items.Add(NewBreakevenMenuItem());
             }
@@ -849,7 +849,7 @@ namespace ControlLib
             mi.Name = string.Format("removeAlert_{0}_{1}", isLoss ? "n" : "p", cellNum);
             cm.Items.Add(mi);
 
-            if (!isFlatPosition)
+            if (!isEmptyRow)
             {
                 cm.Items.Add(new Separator());
 
@@ -914,10 +914,10 @@ namespace ControlLib
                 return;
             }
 
-            bool isFlatPosition = string.IsNullOrEmpty(m_currentContent.Pair);
+            bool isEmptyRow = string.IsNullOrEmpty(m_currentContent.Pair);
             int ruleCount=0;
 
-            if (isFlatPosition)// Row data hasn't been provided
+            if (isEmptyRow)// Row data hasn't been provided
             {
                 ((MenuItem)cell.ContextMenu.Items[0]).IsEnabled = true;//add rule
                 ((MenuItem)cell.ContextMenu.Items[1]).IsEnabled = true;//remove rule
@@ -956,7 +956,7 @@ namespace ControlLib
         /// </summary>
         protected void SetAllCellsContextMenu()
         {
-            for (int cellNum = 1; cellNum <= 9; cellNum++)
+            for (int cellNum = 1; cellNum <= DMMRowContent.CELL_AMOUNT; cellNum++)
             {
                 SetCellContextMenu(true, cellNum);
                 SetCellContextMenu(false, cellNum);
@@ -1257,7 +1257,7 @@ namespace ControlLib
         /// </summary>
         protected void ClearActiveAlerts()
         {
-            for (int cellCode = -9; cellCode <= 9; cellCode++)
+            for (int cellCode = -DMMRowContent.CELL_AMOUNT; cellCode <= DMMRowContent.CELL_AMOUNT; cellCode++)
             {
                 if (cellCode == 0) continue;
                 SetAlert(cellCode, false);
@@ -1271,7 +1271,7 @@ namespace ControlLib
         /// </summary>
         protected void ClearAllAlerts()
         {
-            for (int cellCode = -9; cellCode <= 9; cellCode++)
+            for (int cellCode = -DMMRowContent.CELL_AMOUNT; cellCode <= DMMRowContent.CELL_AMOUNT; cellCode++)
             {
                 if (cellCode == 0)
                     continue;
@@ -1304,7 +1304,7 @@ namespace ControlLib
         public int RemoveTriggeredAlerts()
         {
             int alertCount = 0;
-            for (int cellCode = -9; cellCode <= 9; cellCode++)
+            for (int cellCode = -DMMRowContent.CELL_AMOUNT; cellCode <= DMMRowContent.CELL_AMOUNT; cellCode++)
             {
                 string cellCodeName = cellCode == 0 ? "AlertPointValueIMG_Blink" : string.Format("Alert{0}{1}IMG_Blink", cellCode > 0 ? "Profit" : "Lost", System.Math.Abs(cellCode));
                 object maybe = this.FindName(cellCodeName);
@@ -1422,7 +1422,7 @@ namespace ControlLib
         // Hide all breakeven icons
         private void HideBreakeven()
         {
-            for (int cellNum = 1; cellNum <= 9; cellNum++)
+            for (int cellNum = 1; cellNum <= DMMRowContent.CELL_AMOUNT; cellNum++)
             {
                 HideCellBreakeven(-cellNum);
                 HideCellBreakeven(cellNum);
@@ -1458,7 +1458,7 @@ namespace ControlLib
             if (0 == BEPips && 0 == extraBEPips) // not set
                 return;
 
-            if (Math.Abs(CellCodeFromPips(BEPips)) > 9)
+            if (Math.Abs(CellCodeFromPips(BEPips)) > DMMRowContent.CELL_AMOUNT)
                 return; // not visible
 
             if (0 == extraBEPips) // Breakeven Line
@@ -1550,7 +1550,7 @@ namespace ControlLib
             if (0 == bePips)
                 return false; // should not be
 
-            if (Math.Abs(CellCodeFromPips(bePips)) > 9)
+            if (Math.Abs(CellCodeFromPips(bePips)) > DMMRowContent.CELL_AMOUNT)
                 return false; // not visible
 
             int cellNum = CellCodeFromPips(bePips);
@@ -1676,7 +1676,7 @@ namespace ControlLib
         /// <param name="stopLoss">Stop loss position in pips from aligned data price</param>
         private void ShowTrailingSL(double stopLoss)
         {
-            if (Math.Abs(CellCodeFromPips(stopLoss)) > 9)
+            if (Math.Abs(CellCodeFromPips(stopLoss)) > DMMRowContent.CELL_AMOUNT)
                 return; // not visible
 
             int cellNum = CellCodeFromPips(stopLoss);
@@ -1704,7 +1704,7 @@ namespace ControlLib
         /// </summary>
         public void HideTrailingSL()
         {
-            for (int cellNum = 1; cellNum <= 9; cellNum++)
+            for (int cellNum = 1; cellNum <= DMMRowContent.CELL_AMOUNT; cellNum++)
             {
                 HideCellTrailingSL(-cellNum);
                 HideCellTrailingSL(cellNum);
