@@ -26,7 +26,7 @@ namespace ControlLib
         private const string c_closeAllTBLPart = "PART_closeAllTB";
 
         // Template parts
-        protected RowDefinition m_сloseAllRow;
+        protected RowDefinition m_closeAllRow;
         protected TextBlock m_dateTimeTB;
         protected TextBlock m_balanceLabel;
         protected TextBlock m_balanceTB;
@@ -50,8 +50,8 @@ namespace ControlLib
         //! Update data
         public void Update(DateTime dt, double balance, double equity, double closeAllPercent, bool isPercentage)
         {
-            if (m_сloseAllRow != null)
-                m_сloseAllRow.MaxHeight = isPercentage == true ? 32 : 0;
+            if (m_closeAllRow != null)
+                m_closeAllRow.MaxHeight = isPercentage == true ? 32 : 0;
             if (m_dateTimeTB != null)
                 m_dateTimeTB.Text = dt.ToString("MM.dd.yyyy HH:mm");
             if (m_balanceLabel != null)
@@ -78,7 +78,7 @@ namespace ControlLib
         //! Attach to visual tree
         private void AttachToVisualTree()
         {
-            m_сloseAllRow = GetTemplateChild(c_closeAllRowPart) as RowDefinition;
+            m_closeAllRow = GetTemplateChild(c_closeAllRowPart) as RowDefinition;
             m_dateTimeTB = GetTemplateChild(c_datetimeTBLPart) as TextBlock;
             m_balanceLabel = GetTemplateChild(c_balanceLblPart) as TextBlock;
             m_balanceTB = GetTemplateChild(c_balanceTBLPart) as TextBlock;

@@ -28,7 +28,7 @@ namespace ControlLib
 
                 // Возвращаем самый первый баланс из списка
                 if (m_slistTickBalance != null && m_slistTickBalance.Count > 0)
-                    return 0.01 * (double)m_slistTickBalance.Values[0];
+                    return 0.01 * m_slistTickBalance.Values[0];
 
                 // Пока что ничего не определили
                 return 0;
@@ -157,7 +157,7 @@ namespace ControlLib
             m_AutoScrollMenuItem.IsCheckable = true;    
             m_AutoScrollMenuItem.IsChecked   = m_isAutoScroll;
             m_AutoScrollMenuItem.Checked   += new RoutedEventHandler(AutoScrollMenuItem_Checked);    
-            m_AutoScrollMenuItem.Unchecked += new RoutedEventHandler(M_AutoScrollMenuItem_Unchecked);    
+            m_AutoScrollMenuItem.Unchecked += new RoutedEventHandler(AutoScrollMenuItem_Unchecked);    
 
             m_AlertMenuItem = new MenuItem();
             m_AlertMenuItem.Header = (m_isBalanceGraph) ? "Add Equity Alert" : "Add Equity % Alert";
@@ -181,8 +181,8 @@ namespace ControlLib
             AllowDrop        = true;
             MouseWheel       += OnMouseWheel;
             KeyDown          += OnKeyDownHandler;
-            Loaded           += LineChart_Loaded;
-            Unloaded         += LineChart_Unloaded;
+            Loaded           += BalanceChart_Loaded;
+            Unloaded         += BalanceChart_Unloaded;
 
             InitDetailControl();
         }
@@ -287,7 +287,7 @@ namespace ControlLib
             RedrawChart(true);
         }
 
-        private void LineChart_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        private void BalanceChart_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
             if (!m_atFirstTime)
                 return;
@@ -301,7 +301,7 @@ namespace ControlLib
             m_timerUpdate.Enabled = true;
         }
 
-        private void LineChart_Unloaded(object sender, System.Windows.RoutedEventArgs e)
+        private void BalanceChart_Unloaded(object sender, System.Windows.RoutedEventArgs e)
         {
             // Текущий контрол оотсоединен от визуального дерева
             if (m_timerUpdate != null)
@@ -392,7 +392,7 @@ namespace ControlLib
 
             if (isViewChanged)
             {
-                m_scroll.Value        = (double) m_maxTime.Subtract(m_maxVisibleTime).Ticks;
+                m_scroll.Value        = m_maxTime.Subtract(m_maxVisibleTime).Ticks;
                 m_isViewParamsUpdated = false;
                 this.InvalidateVisual();
             }
@@ -435,7 +435,7 @@ namespace ControlLib
 
                 if (isViewChanged)
                 {
-                    m_scroll.Value        = (double) m_maxTime.Subtract(m_maxVisibleTime).Ticks;
+                    m_scroll.Value        = m_maxTime.Subtract(m_maxVisibleTime).Ticks;
                     m_isViewParamsUpdated = false;
                     this.InvalidateVisual();
                 }

@@ -579,7 +579,7 @@ namespace ControlLib
                 y = GetY(value);
 
                 if (i > 0)
-                    points.Add(new Point(GetX(time.AddSeconds(-5)), prevY));
+                    points.Add(new Point(GetX(time.AddTicks(-MIN_SERIOS_SPAN_TICKS)), prevY));
 
                 points.Add(new Point(x, y));
                 prevY = y;
@@ -842,9 +842,9 @@ namespace ControlLib
                 spanTicks = m_maxTime.Subtract(m_minTime).Ticks;
                 long    visibleTicks = m_maxVisibleTime.Subtract(m_minVisibleTime).Ticks;
 
-                m_scroll.ViewportSize = (double) visibleTicks;
-                m_scroll.Maximum      = (double) (spanTicks - visibleTicks);
-                m_scroll.Value        = (double) m_maxTime.Subtract(m_maxVisibleTime).Ticks;
+                m_scroll.ViewportSize = visibleTicks;
+                m_scroll.Maximum      = spanTicks - visibleTicks;
+                m_scroll.Value        = m_maxTime.Subtract(m_maxVisibleTime).Ticks;
                 m_scroll.LargeChange  = m_scroll.ViewportSize;
                 m_scroll.SmallChange  = 0.01 * m_scroll.Maximum;
             }
@@ -905,7 +905,7 @@ namespace ControlLib
             m_isAutoScroll = true;
         }
 
-        private void M_AutoScrollMenuItem_Unchecked(object sender, RoutedEventArgs e)
+        private void AutoScrollMenuItem_Unchecked(object sender, RoutedEventArgs e)
         {
             m_isAutoScroll = false;
         }
